@@ -1,0 +1,293 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Calranex.CtiOs.Cil;
+using Calranex.CtiOs.Cil.EventPublisher;
+using Calranex.CtiOs.Util.Keywords;
+
+namespace MultiplyCtiosSessionTest
+{
+    /// <summary>
+    /// Each instance owns one session and receives all of that session's events through OnEvent.
+    /// </summary>
+    class CtiosConnector : IGenericEvents, IDisposable
+    {
+        /// <summary>
+        /// Longest wait for a connect outcome, in milliseconds: 15000 is 15 seconds.
+        /// </summary>
+        private const int Timeout = 15000;
+
+        // Метод обработчика события
+        public delegate void EventHandler(Object sender, EventPublisherEventArgs eventArgs);
+
+        // Событие, ля которого можно назначать обработчики подключения/отключения
+        private EventHandler _OnSessionConnection;
+        private EventHandler _OnSessionConnectionFailure;
+        public event EventHandler OnSessionConnection
+        {
+            // The add loop is lock-free. It combines the handler into the list it read and stores
+            // the result only if the field still holds that list. If another thread changed the
+            // field first, the loop retries with the newer list, so no handler is lost.
+            add
+            {
+                EventHandler handler = _OnSessionConnection;
+                EventHandler newEvent;
+                do
+                {
+                    newEvent = handler;
+                    EventHandler newEventHandler = (EventHandler)Delegate.Combine(newEvent, value);
+                    handler = Interlocked.CompareExchange(ref _OnSessionConnection, newEventHandler, newEvent);
+                } while (handler != newEvent);
+            }
+            // The remove loop works the same way, so a concurrent add or remove is never
+            // overwritten.
+            remove
+            {
+                EventHandler handler = _OnSessionConnection;
+                EventHandler newEvent;
+                do
+                {
+                    newEvent = handler;
+                    EventHandler newEventHandler = (EventHandler)Delegate.Remove(newEvent, value);
+                    handler = Interlocked.CompareExchange(ref _OnSessionConnection, newEventHandler, newEvent);
+                } while (handler != newEvent);
+            }
+        }
+        public event EventHandler OnSessionConnectionFailure
+        {
+            add
+            {
+                EventHandler handler = _OnSessionConnectionFailure;
+                EventHandler newEvent;
+                do
+                {
+                    newEvent = handler;
+                    EventHandler newEventHandler = (EventHandler)Delegate.Combine(newEvent, value);
+                    handler = Interlocked.CompareExchange(ref _OnSessionConnectionFailure, newEventHandler, newEvent);
+                } while (handler != newEvent);
+            }
+            remove
+            {
+                EventHandler handler = _OnSessionConnectionFailure;
+                EventHandler newEvent;
+                do
+                {
+                    newEvent = handler;
+                    EventHandler newEventHandler = (EventHandler)Delegate.Remove(newEvent, value);
+                    handler = Interlocked.CompareExchange(ref _OnSessionConnectionFailure, newEventHandler, newEvent);
+                } while (handler != newEvent);
+            }
+        }
+
+        // Текстовые ID для отладки
+        public string Id = "-1";
+        public string host = "10.202.255.11";
+        public string port = "42028";
+
+        public string login = "AG2";
+        public string password = "<agent2-password>";
+        public string instrument = "9502";
+        public string peripheralId = "5001";
+
+        public string DeviceID = string.Empty;
+
+        // Созданная сессия, сохраняется для будущего использования
+        public CtiOsSession ConnectorSession = null;
+        public Agent ConnectorAgent = null;
+
+        public bool ConnectSession()
+        {
+            var ctiosHost = host;
+            var ctiosHostOut = host;
+            var ctiortpPort = port;
+            var ctiortpPortOut = port;
+            // The heartbeat is empty, so TryParse fails and no heartbeat interval is passed to the
+            // session.
+            var ctiortpHeartBeat = String.Empty;
+            Arguments args = new Arguments();
+            if (!String.IsNullOrEmpty(ctiosHost))
+                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSHost, ctiosHost);
+            if (!String.IsNullOrEmpty(ctiosHostOut))
+                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSHostOutput, ctiosHostOut);
+
+            // If the port text is not an integer, the port argument is left out.
+            int portNumber;
+            if (Int32.TryParse(ctiortpPort, out portNumber))
+                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSPort, portNumber);
+            if (Int32.TryParse(ctiortpPortOut, out portNumber))
+                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSPortOutput, portNumber);
+
+            int heartbeatInterval;
+            if (Int32.TryParse(ctiortpHeartBeat, out heartbeatInterval))
+                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSHeartbeatInterval, heartbeatInterval);
+
+            // Устанавливаем значения изначально как неудачные
+            bool isSessionConnected = false;
+
+            // Создаем ctiOsSession
+            CtiOsSession ctiOsSession = new CtiOsSession();
+
+            // Добавляем обработчик события на создание сессии
+            ctiOsSession.AddEventListener(this, SubscriberList.Subscriber_MediaRouter);
+
+            // Задаем объект ожидания
+            var waitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+            // Both handlers are attached before Connect, so an outcome raised during the connect
+            // is not missed. They write the captured local and release the wait.
+            EventHandler onConnectionHandler = delegate(object sender, EventPublisherEventArgs eventArgs)
+            {
+                isSessionConnected = true;
+                waitHandle.Set();
+            };
+            OnSessionConnection += onConnectionHandler;
+            EventHandler connectionFailureHandler = delegate(object sender, EventPublisherEventArgs eventArgs)
+            {
+                int errorCode;
+                eventArgs.rArgs.GetValueInt(Enum_CtiOs.CilSessionArg_ErrorCode, out errorCode);
+                // A server-unreachable error does not end the wait. The session counts as failed
+                // only on another error code or when Timeout passes with no connection.
+                if (errorCode == (Int32)CilError.Error_MRServerUnreachable)
+                    return;
+                isSessionConnected = false;
+                waitHandle.Set();
+            };
+            OnSessionConnectionFailure += connectionFailureHandler;
+            // If Connect is refused at once, the method returns false without waiting.
+            var result = ctiOsSession.Connect(args);
+            if (result != CilError.ErrorSuccess)
+                return false;
+            // This returns on the first outcome or after Timeout. On timeout, isSessionConnected
+            // stays false.
+            waitHandle.WaitOne(Timeout);
+            // The handlers are detached so later events no longer set this call's wait handle or
+            // local flag.
+            OnSessionConnection -= onConnectionHandler;
+            OnSessionConnectionFailure -= connectionFailureHandler;
+            // Only a connected session is kept. On failure, this object stops listening to that
+            // session.
+            if (isSessionConnected)
+                ConnectorSession = ctiOsSession;
+            else ctiOsSession.RemoveEventListener(this, SubscriberList.Subscriber_MediaRouter);
+            return isSessionConnected;
+        }
+
+        /// <summary>
+        /// This needs ConnectSession to have succeeded first. ConnectorAgent is set only after
+        /// SetAgent succeeds; otherwise it keeps its earlier value.
+        /// </summary>
+        public bool LoginAgent()
+        {
+            if (ConnectorSession == null)
+                return false;
+            Agent target = new Agent();
+
+            target.SetValue(Enum_CtiOs.Agent_LoginName, login);
+            target.SetValue(Enum_CtiOs.Agent_Password, password);
+            target.SetValue(Enum_CtiOs.Agent_Extension, instrument);
+            target.SetValue(Enum_CtiOs.Agent_PeripheralID, peripheralId);
+
+            CilError status = ConnectorSession.SetAgent(target);
+            if (status != CilError.ErrorSuccess)
+            {
+                return false;
+            }
+            ConnectorAgent = target;
+
+            return true;
+        }
+
+        private WaitObject CreateWaitEventsObject(List<EventID> eventIds)
+        {
+            var waitObjArg = new Arguments();
+            for (var i = 0; i < eventIds.Count; i++)
+            {
+                // Keys are numbered from 1 in list order. For example, two ids give "Event1" and
+                // "Event2".
+                waitObjArg.SetValue(string.Format("Event{0}", i + 1), (int)eventIds[i]);
+            }
+
+            var waitObj = this.ConnectorSession.CreateWaitObject(waitObjArg);
+            return waitObj;
+        }
+
+        private WaitObject CreateWaitEventsObject(EventID eventId)
+        {
+            return CreateWaitEventsObject(new List<EventID> { eventId });
+        }
+
+        /// <summary>
+        /// The session calls this for every event. Heartbeats are dropped before any other
+        /// handling.
+        /// </summary>
+        public void OnEvent(object sender, EventPublisherEventArgs eventArgs)
+        {
+            if (eventArgs == null)
+                return;
+
+            var eventId = (EventID)eventArgs.iEventID;
+
+            if (eventId == EventID.Event_SystemHeartbeat)
+                return;
+            
+            switch (eventId)
+            {
+                // Only this event raises OnSessionConnection, which ends a pending ConnectSession
+                // wait with success.
+                case EventID.Event_CreateSessionReq:
+                    Console.WriteLine(@"Session connected. Login={0}", login);
+                    if (_OnSessionConnection != null)
+                        _OnSessionConnection(sender, eventArgs);
+                    break;
+
+                case EventID.Event_CallBegin:
+                    Console.WriteLine(@"Call begin. Id = {0}", Id);
+                    break;
+
+                // This event is passed to the failure handlers. ConnectSession treats it as a
+                // failed connect unless its error code is server-unreachable.
+                case EventID.Event_IDLECOMPLETE:
+                    if (_OnSessionConnectionFailure != null)
+                        _OnSessionConnectionFailure(sender, eventArgs);
+                    break;
+
+                // The agent logs in again on every local connection state change, using the same
+                // fields as LoginAgent.
+                case EventID.Event_AgentLocalConnectionStateChange:
+                    var loginArguments = new Arguments();
+                    loginArguments.SetValue(Enum_CtiOs.Agent_LoginName, login);
+                    loginArguments.SetValue(Enum_CtiOs.Agent_Password, password);
+                    loginArguments.SetValue(Enum_CtiOs.Agent_Extension, instrument);
+                    loginArguments.SetValue(Enum_CtiOs.Agent_PeripheralID, peripheralId);
+
+                    CilError status = ConnectorAgent.Login(loginArguments);
+                    if (status != CilError.ErrorSuccess)
+                    {
+                        return;
+                    }
+
+                    // DeviceID is updated only after a successful Login call.
+                    string deviceId = null;
+                    ConnectorAgent.GetValueString(Enum_CtiOs.Agent_DeviceID, ref deviceId);
+                    DeviceID = deviceId;
+
+                    return;
+            }
+
+        }
+
+        /// <summary>
+        /// The session is disconnected before the listener is removed. Both references are cleared,
+        /// so a second Dispose does nothing.
+        /// </summary>
+        public void Dispose()
+        {
+            if (ConnectorSession != null)
+            {
+                ConnectorSession.Disconnect(new Arguments());
+                ConnectorSession.RemoveEventListener(this, SubscriberList.Subscriber_MediaRouter);
+                ConnectorSession = null;
+                ConnectorAgent = null;
+            }
+        }
+    }
+}
