@@ -3,10 +3,13 @@ namespace Calranex.CtiOs.Cil
     using System;
     using System.Reflection;
     using Calranex.CtiOs.Util;
-    using EventPublisher = Calranex.CtiOs.Util.Events.EventPublisher;
+    using Keywords = Calranex.CtiOs.Util.Keywords;
 
     public class Agent : CtiOsObject
     {
+        /// <summary>Login status that the server reports under CTIOS_ISSTATUS.</summary>
+        public enum IsStatus { eLogin = 0 }
+
         /// <summary>
         /// Tick count of DateTime at the Unix epoch. Subtracting it from DateTime.Now.Ticks gives
         /// 100-nanosecond ticks elapsed since 1970, measured on the local clock.
@@ -2679,7 +2682,7 @@ namespace Calranex.CtiOs.Cil
             isPresent = args.GetValueInt(Keywords.Enum_CtiOs.CTIOS_ACTIONCODE, out action);
             LOGBYID(TraceLevel.EVT_HI, "SuperviseCall( Action:" + action + ", Agent:" + agentID + ", Call:" + callID + " )");
 
-            return ReportError(MakeRequest((int)EventID.eSupervisorCallManageRequest, args));
+            return ReportError(MakeRequest((int)EventID.eSuperviseCallRequest, args));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Calranex.CtiOs.Util;
+using Keywords = Calranex.CtiOs.Util.Keywords;
 
 namespace Calranex.CtiOs.Cil
 {

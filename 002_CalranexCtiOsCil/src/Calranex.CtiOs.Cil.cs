@@ -275,6 +275,47 @@ namespace Calranex.CtiOs.Cil {
 		eIdentifyClientRequest = CTIOS_EVENT_OFFSET+36,
 		eIdentifyClientConf = CTIOS_EVENT_OFFSET+37,
 
+		/* 	events of the object manager's routing lists */
+		eSessionEventBegin = CTIOS_EVENT_OFFSET+38,
+		eBeginReconnectionEvent = CTIOS_EVENT_OFFSET+39,
+		eBeginRecoveryEvent = CTIOS_EVENT_OFFSET+40,
+		eEndReconnectionEvent = CTIOS_EVENT_OFFSET+41,
+		eEndRecoveryEvent = CTIOS_EVENT_OFFSET+42,
+		eConfigurationLoadFailedEvent = CTIOS_EVENT_OFFSET+43,
+		eGlobalSettingsDownloadFailedEvent = CTIOS_EVENT_OFFSET+44,
+		eGlobalSettingsChangeEvent = CTIOS_EVENT_OFFSET+45,
+		eConnectionStateEvent = CTIOS_EVENT_OFFSET+46,
+		eSystemInfoEvent = CTIOS_EVENT_OFFSET+47,
+		eSnapshotDeviceEvent = CTIOS_EVENT_OFFSET+48,
+		eSnapshotDeviceFailedEvent = CTIOS_EVENT_OFFSET+49,
+		eSessionEventEnd = CTIOS_EVENT_OFFSET+50,
+		eAgentStateConf = CTIOS_EVENT_OFFSET+51,
+		eDeskSettingsChangeEvent = CTIOS_EVENT_OFFSET+52,
+		eLogoutConf = CTIOS_EVENT_OFFSET+53,
+		eReloadAgentStateEvent = CTIOS_EVENT_OFFSET+54,
+		eAgentStateFailedEvent = CTIOS_EVENT_OFFSET+55,
+		eQueryAgentStatisticsFailedEvent = CTIOS_EVENT_OFFSET+56,
+		eMonitorStartFailedEvent = CTIOS_EVENT_OFFSET+57,
+		eMonitorStopFailedEvent = CTIOS_EVENT_OFFSET+58,
+		eMakeCallFailedEvent = CTIOS_EVENT_OFFSET+59,
+		eCallInfoEvent = CTIOS_EVENT_OFFSET+60,
+		eSnapshotCallEvent = CTIOS_EVENT_OFFSET+61,
+		eSnapshotCallFailedEvent = CTIOS_EVENT_OFFSET+62,
+		ePostRouteEvent = CTIOS_EVENT_OFFSET+63,
+		ePostRoute = CTIOS_EVENT_OFFSET+64,
+		ePostRouteFailed = CTIOS_EVENT_OFFSET+65,
+		eCallDataEvent = CTIOS_EVENT_OFFSET+66,
+		eSubscribedEvent = CTIOS_EVENT_OFFSET+67,
+		eUnSubscribedEvent = CTIOS_EVENT_OFFSET+68,
+		eClearCallFailedEvent = CTIOS_EVENT_OFFSET+69,
+		eAnswerCallFailedEvent = CTIOS_EVENT_OFFSET+70,
+		eMakePredictiveCallFailedEvent = CTIOS_EVENT_OFFSET+71,
+		eMakePreviewCallConf = CTIOS_EVENT_OFFSET+72,
+		eMakePreviewCallFailedEvent = CTIOS_EVENT_OFFSET+73,
+		eMoveConferenceStartedEvent = CTIOS_EVENT_OFFSET+74,
+		eSessionRequestReset = CTIOS_EVENT_OFFSET+75,
+		eDisconnectConf = CTIOS_EVENT_OFFSET+76,
+
 		/* 	event after offset */
 		///////////////////////////////////////////////////////////////////
 		/* Silent Monitor Events */
@@ -600,7 +641,13 @@ namespace Calranex.CtiOs.Cil {
 		EVT_AVG = 0x0010,
 		EVT_AVG_PARM = 0x0020,
 		EVT_HI = 0x0004,
-		EVT_HI_PARM = 0x0008
+		EVT_HI_PARM = 0x0008,
+		MED = AVG,
+		EVT_MED = EVT_AVG,
+		CONFIG = 0x4000,
+		INFO = 0x8000,
+		FINALIZE = 0x10000,
+		TIMED_WAIT = 0x20000
 	}
 
 	/// <summary>

@@ -147,7 +147,7 @@ namespace Calranex.CtiOs.Cil
 			m_eventReceiver         = eventReceiver;
 			// The receiver is stored both here and in the base class, so base-class events and the
 			// events fired here reach the same listener.
-			base.m_eventReceiver	= eventReceiver;
+			base.m_connectionEvent	= eventReceiver;
 			
 			// Each lock object is a distinct string instance built from a new char array, so two
 			// connections never share a lock, even though their text pattern is the same.
@@ -303,7 +303,7 @@ namespace Calranex.CtiOs.Cil
 			{
 				// A sequence number is taken even if packet construction then throws. In that case
 				// the number is skipped and never sent.
-				packet = new CilPacket(byteDataBuf, len, CilPacket.CIL_DATA, GetNewSequenceNumber(), true);
+				packet = new CilPacket(byteDataBuf, len, CilPacket.eInfoMessage, GetNewSequenceNumber(), true);
 			}
 			catch (System.SystemException)
 			{
@@ -576,7 +576,7 @@ namespace Calranex.CtiOs.Cil
 			{				
 				switch( packet.GetControlCode() )
 				{   
-					case CilPacket.CIL_OPEN_LINK_RESPONSE:
+					case CilPacket.eOpenLinkResponse:
 						// Any received packet counts as proof of life and clears the retry count.
 						UpdateLastReceived(receiveTimeMs);
 						
@@ -613,7 +613,7 @@ namespace Calranex.CtiOs.Cil
 						
 						break;
 					
-					case CilPacket.CIL_DATA:
+					case CilPacket.eInfoMessage:
 
 						UpdateLastReceived(receiveTimeMs);
 
@@ -624,7 +624,7 @@ namespace Calranex.CtiOs.Cil
 						
 						break;
 					
-					case CilPacket.CIL_HEARTBEAT_RESPONSE:
+					case CilPacket.eHeartbeatResponse:
 						UpdateLastReceived(receiveTimeMs);
 						LOG(EVT_LOW,  "ReadPacket, --> Rcv HEARTBEAT RESPONSE");
 						LOG(LOW,  "ReadPacket, Calling OnHeartbeat( Time(" + receiveTimeMs + ") )");
@@ -632,7 +632,7 @@ namespace Calranex.CtiOs.Cil
 						
 						break;
 
-					case CilPacket.CIL_HEARTBEAT_REQUEST:
+					case CilPacket.eHeartbeatRequest:
 						// Heartbeat request received..send a heartbeat response to sender
 						UpdateLastReceived(receiveTimeMs);
 						LOG(EVT_LOW,  "ReadPacket, --> Rcv HEARTBEAT REQUEST, sending response");
@@ -824,7 +824,7 @@ namespace Calranex.CtiOs.Cil
 			
 			// The single user-data byte carries the requested protocol version.
 			byte[] userData = new byte[1] { m_protocolVersion };
-			CilPacket packet = new CilPacket(userData, 1, CilPacket.CIL_OPEN_LINK_REQUEST, GetNewSequenceNumber(), true);
+			CilPacket packet = new CilPacket(userData, 1, CilPacket.eOpenLinkRequest, GetNewSequenceNumber(), true);
 			
 			LOG(EVT_AVG, "SendOpenLinkRequest, <-- OPEN LINK REQUEST, version " + m_protocolVersion);
 			int rc = packet.WriteToPort(this.m_netPort);
@@ -843,7 +843,7 @@ namespace Calranex.CtiOs.Cil
 		{
 			LOG(METHOD_LOW, "SendHeartbeat()");
 			
-			CilPacket packet = new CilPacket(null, 0, CilPacket.CIL_HEARTBEAT_REQUEST, GetNewSequenceNumber(), true);
+			CilPacket packet = new CilPacket(null, 0, CilPacket.eHeartbeatRequest, GetNewSequenceNumber(), true);
 			
 			LOG(EVT_LOW, "SendHeartbeat, <-- HEARTBEAT REQUEST");
 			int rc = packet.WriteToPort(m_netPort);
@@ -863,7 +863,7 @@ namespace Calranex.CtiOs.Cil
 		{
 			LOG(METHOD_LOW, "SendHeartbeatResponse()");
 			
-			CilPacket packet = new CilPacket(null, 0, CilPacket.CIL_HEARTBEAT_RESPONSE, GetNewSequenceNumber(), true);
+			CilPacket packet = new CilPacket(null, 0, CilPacket.eHeartbeatResponse, GetNewSequenceNumber(), true);
 			
 			LOG(EVT_LOW, "SendHeartbeatResponse, <-- HEARTBEAT RESPONSE");
 			int rc = packet.WriteToPort(this.m_netPort);

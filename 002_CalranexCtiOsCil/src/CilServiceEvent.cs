@@ -3,7 +3,6 @@ using Calranex.CtiOs.Util;
 
 using Calranex.CtiOs.Util.Keywords;
 
-using Calranex.CtiOs.Util.Exceptions;
 namespace Calranex.CtiOs.Cil
 {
 	/// <summary>
@@ -145,7 +144,7 @@ namespace Calranex.CtiOs.Cil
                     // Check for closed or rejected connection
                     switch((EventID)eventId)
                     {
-                    case EventID.eConnectionClosed:
+                    case EventID.eOnConnectionClosed:
                         LOG(WARN, "ReceiverThread, eConnectionClosed received, event thread will exit");
 						// Connection closed or rejected ends the loop, but the event is still
 						// delivered to the session below before the thread exits.
@@ -156,7 +155,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         break;
                     
-                    case EventID.eConnectionRejected:
+                    case EventID.eOnConnectionRejected:
                         LOG(WARN, "ReceiverThread, eConnectionRejected received, event thread will exit");
                         lock(m_critProtect)
                         {

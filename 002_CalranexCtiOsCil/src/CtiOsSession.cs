@@ -3,7 +3,6 @@ using System.Text;
 using System.Threading;
 using Calranex.CtiOs.Util;
 using Calranex.CtiOs.Util.Keywords;
-using Calranex.CtiOs.Cil.Exceptions;
 
 namespace Calranex.CtiOs.Cil
 {

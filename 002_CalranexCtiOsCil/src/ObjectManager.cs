@@ -416,9 +416,12 @@ namespace Calranex.CtiOs.Cil
             switch (eEvent){
                 //Session Event checks:
                 case EventID.eSessionEventBegin                 :
-                case EventID.eSessionOpenedEvent                :
-                case EventID.eSessionClosedEvent                :
-                case EventID.eSessionFailedEvent                :
+                case EventID.eOnConnection                :
+                case EventID.eOnConnectionClosed                :
+                case EventID.eOnConnectionFailure                :
+                case EventID.eOnConnectionRejected: case EventID.eOnCILError: case EventID.eCTIOSFailureEvent: case EventID.eOnHeartbeat:
+                case EventID.eOnMissingHeartbeat: case EventID.eOnMonitorModeEstablished: case EventID.eLogToServerConf: case EventID.eIdentifyClientConf:
+                case EventID.eAgentPrecallEvent: case EventID.eAgentPrecallAbortEvent: case EventID.eMonitoredAgentPrecallEvent: case EventID.eMonitoredAgentPrecallAbortEvent:
                 case EventID.eBeginReconnectionEvent            :
                 case EventID.eBeginRecoveryEvent                :
                 case EventID.eEndReconnectionEvent              :
@@ -452,7 +455,7 @@ namespace Calranex.CtiOs.Cil
                 case EventID.eAgentStateConf                    :
                 case EventID.eChatMessageEvent                  :
                 case EventID.eEmergencyCallEvent                :
-                case EventID.eGetAgentStateConf                 :
+                case EventID.eQueryAgentStateConf                 :
                 case EventID.eDeskSettingsChangeEvent           :
                 case EventID.eLogoutConf                        :
                 case EventID.eReloadAgentStateEvent             :
@@ -462,8 +465,8 @@ namespace Calranex.CtiOs.Cil
                 case EventID.eQueryAgentStatisticsConf          :
                 case EventID.eQueryAgentStatisticsFailedEvent   :
                 case EventID.eOnNewAgentStatisticsEvent         :
-                case EventID.eMonitorStartConf                  :
-                case EventID.eMonitorStopConf                   :
+                case EventID.eSessionMonitorStartConf                  :
+                case EventID.eSessionMonitorStopConf                   :
 				case EventID.eMonitorStopFailedEvent            :
 				case EventID.eMonitorStartFailedEvent           :
                 case EventID.eMonitoredAgentInfoEvent			:
@@ -491,17 +494,17 @@ namespace Calranex.CtiOs.Cil
             EventID eEvent = (EventID)iEventID;
             switch (eEvent){
                 //Call Event checks
-                case EventID.eBeginCallEvent                    :
-                case EventID.eEndCallEvent                      :
-                case EventID.eDeliveredEvent                    :
-                case EventID.eDivertedEvent                     :
-                case EventID.eEstablishedEvent                  :
-                case EventID.eOriginatedEvent                   :
-                case EventID.eQueuedEvent                       :
+                case EventID.eCallBeginEvent                    :
+                case EventID.eCallEndEvent                      :
+                case EventID.eCallDeliveredEvent                    :
+                case EventID.eCallDivertedEvent                     :
+                case EventID.eCallEstablishedEvent                  :
+                case EventID.eCallOriginatedEvent                   :
+                case EventID.eCallQueuedEvent                       :
                 case EventID.eSendDTMFConf                      :
-                case EventID.eTransferredEvent                  :
+                case EventID.eCallTransferredEvent                  :
                 case EventID.eCallInfoEvent                     :
-                case EventID.eConferencedEvent                  :
+                case EventID.eCallConferencedEvent                  :
                 case EventID.eCallFailedEvent                   :
                 case EventID.eCallDataUpdateEvent               :
                 case EventID.eSnapshotCallEvent                 :
@@ -512,8 +515,8 @@ namespace Calranex.CtiOs.Cil
                 case EventID.ePostRouteEvent                    :
                 case EventID.ePostRoute                         :
                 case EventID.ePostRouteFailed                   :
-                case EventID.eRetrievedEvent                    :
-                case EventID.eHeldEvent                         :
+                case EventID.eCallRetrievedEvent                    :
+                case EventID.eCallHeldEvent                         :
                 case EventID.eCallDataEvent                     :
                 case EventID.eCallDequeuedEvent                 :
                 case EventID.eSubscribedEvent                   :
@@ -545,7 +548,7 @@ namespace Calranex.CtiOs.Cil
         public virtual void PostEventTreatment(CtiOsObject rObject, int iEventID, Arguments rArgs){
             if (m_Session == null) return;
             switch (iEventID){
-                case (int)EventID.eEndCallEvent             : {
+                case (int)EventID.eCallEndEvent             : {
                         // With no current call, the ending call is not destroyed here either.
                         Call rCall = m_Session.GetCurrentCall(); if (rCall == null) return;
                         // The current call is cleared only when it is the call that ended and is
@@ -634,10 +637,13 @@ namespace Calranex.CtiOs.Cil
             if (m_bIsBlockAllEvents){
                 switch(nEventId){
                     //Global...
-                    case (EventID.eSessionOpenedEvent)             :
+                    case (EventID.eOnConnection)             :
                     case (EventID.eSessionEventBegin)              :
-                    case (EventID.eSessionClosedEvent)             :
-                    case (EventID.eSessionFailedEvent)             :
+                    case (EventID.eOnConnectionClosed)             :
+                    case (EventID.eOnConnectionFailure)             :
+                    case EventID.eOnConnectionRejected: case EventID.eOnCILError: case EventID.eCTIOSFailureEvent: case EventID.eOnHeartbeat:
+                    case EventID.eOnMissingHeartbeat: case EventID.eOnMonitorModeEstablished: case EventID.eLogToServerConf: case EventID.eIdentifyClientConf:
+                    case EventID.eAgentPrecallEvent: case EventID.eAgentPrecallAbortEvent: case EventID.eMonitoredAgentPrecallEvent: case EventID.eMonitoredAgentPrecallAbortEvent:
                     case (EventID.eBeginReconnectionEvent)         :
                     case (EventID.eBeginRecoveryEvent)             :
                     case (EventID.eEndReconnectionEvent)           :

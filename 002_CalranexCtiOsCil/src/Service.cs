@@ -366,9 +366,9 @@ namespace Calranex.CtiOs.Cil
 				args.SetValueUInt(Enum_CtiOs.CTIOS_EVENTTIMEOFDAY,timeOfDay);
 				args.SetValue(Enum_CtiOs.CTIOS_EVENTMISSEDHEARTBEATS,numMissed);
 				args.SetValue(Enum_CtiOs.CTIOS_EVENTHEARTBEATINTERVAL,timeout);
-				args.SetValue(Enum_CtiOs.CTIOS_EVENTID, (int)EventID.eOnMissedHeartbeat);
+				args.SetValue(Enum_CtiOs.CTIOS_EVENTID, (int)EventID.eOnMissingHeartbeat);
 
-				LOG(LOW, "OnMissedHeartbeat, Queueing Event( ID("+(int)EventID.eOnMissedHeartbeat+") OnMissedHeartbeat )");
+				LOG(LOW, "OnMissedHeartbeat, Queueing Event( ID("+(int)EventID.eOnMissingHeartbeat+") OnMissedHeartbeat )");
 				ServiceMessage mesg = new ServiceMessage(args);
 
 				//if message is not sent defer to GC
@@ -515,7 +515,7 @@ namespace Calranex.CtiOs.Cil
 				return -301;
 			}
 			else
-				return SendMessage((int)MethodID.eCloseConnection, new Arguments());
+				return SendMessage((int)EventID.eCloseConnection, new Arguments());
 		}
 		#endregion
 
@@ -535,7 +535,7 @@ namespace Calranex.CtiOs.Cil
 
 			//	Test to see if the connection object exists and if it is established
 			//			test to see if the m_connection exists with respect to the CloseConnection params
-			if (((!IsEstablished()) && (requestID != (int) MethodID.eCloseConnection)) ||
+			if (((!IsEstablished()) && (requestID != (int) EventID.eCloseConnection)) ||
 				(m_connection == null))
 			{
 				LOG(CRIT, "SendMessage, Link not established, cannot send message.");
@@ -551,7 +551,7 @@ namespace Calranex.CtiOs.Cil
 			// A close request is posted as null, which PostTransmitQMessage treats as the destroy
 			// signal: it flushes the queue, waits until the close has run and joins the transmit
 			// thread, so CloseConnection blocks until the thread exits.
-			if (requestID != ((int) MethodID.eCloseConnection))
+			if (requestID != ((int) EventID.eCloseConnection))
 				msg = new ServiceMessage(requestArgs);
 
 			return PostTransmitQMessage(msg);
@@ -574,12 +574,12 @@ namespace Calranex.CtiOs.Cil
 				Arguments args = serviceMessage.GetArgPtr();
 				// The default is close, so a message with no arguments or no event id closes the
 				// link.
-				int reqID = (int) MethodID.eCloseConnection;
+				int reqID = (int) EventID.eCloseConnection;
 
 				if (args == null)
 					LOG(LOW, "ProcessSendMessage, Empty Queue message, closing connection");
 				else if (!args.GetValueInt(Enum_CtiOs.CTIOS_EVENTID, out reqID))
-					reqID = (int) MethodID.eCloseConnection;
+					reqID = (int) EventID.eCloseConnection;
 
 				//  Lock the connection object while we perform operations upon it
 				//
@@ -587,7 +587,7 @@ namespace Calranex.CtiOs.Cil
 				{
 					// If we received a close message...
 					//
-					if (reqID == (int) MethodID.eCloseConnection)
+					if (reqID == (int) EventID.eCloseConnection)
 					{
 						// If we have an active connection, close it
 						//

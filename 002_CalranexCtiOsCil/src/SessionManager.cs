@@ -47,35 +47,35 @@ namespace Calranex.CtiOs.Cil
                 // events arrive or a NullReferenceException is thrown here.
                 switch (((EventID) eventArgs.iEventID))
                 {
-                    case EventID.eConnectedEvent:
+                    case EventID.eOnConnection:
                         m_Session.OnConnection(eventArgs.rArgs);
                         break;
 
-                    case EventID.eConnectionClosedEvent:
+                    case EventID.eOnConnectionClosed:
                         m_Session.OnConnectionClosed(eventArgs.rArgs);
                         break;
 
-                    case EventID.eConnectionRejectEvent:
+                    case EventID.eOnConnectionRejected:
                         m_Session.OnConnectionRejected(eventArgs.rArgs);
                         break;
 
-                    case EventID.eConnectionFailureEvent:
+                    case EventID.eOnConnectionFailure:
                         m_Session.OnConnectionFailure(eventArgs.rArgs);
                         break;
 
-                    case EventID.eCILErrorEvent:
+                    case EventID.eOnCILError:
                         m_Session.OnCILError(eventArgs.rArgs);
                         break;
 
-                    case EventID.eOnHeartbeatEvent:
+                    case EventID.eOnHeartbeat:
                         m_Session.OnHeartbeat(eventArgs.rArgs);
                         break;
 
-                    case EventID.eMissingHeartbeatEvent:
+                    case EventID.eOnMissingHeartbeat:
                         m_Session.OnMissingHeartbeat(eventArgs.rArgs);
                         break;
 
-                    case EventID.eMonitorModeEstablishedEvent:
+                    case EventID.eOnMonitorModeEstablished:
                         m_Session.OnMonitorModeEstablished(eventArgs.rArgs);
                         break;
 
@@ -87,7 +87,7 @@ namespace Calranex.CtiOs.Cil
                         m_Session.OnSnapshotDeviceConf(eventArgs.rArgs);
                         break;
 
-                    case EventID.eCtiOSFailureEvent:
+                    case EventID.eCTIOSFailureEvent:
                         m_Session.OnCtiOsFailure(eventArgs.rArgs);
                         break;
 

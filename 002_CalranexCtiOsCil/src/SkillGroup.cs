@@ -2,6 +2,7 @@ namespace Calranex.CtiOs.Cil
 {
     using System;
     using Calranex.CtiOs.Util;
+    using Keywords = Calranex.CtiOs.Util.Keywords;
 
     /// <summary>
     /// Holds skill-group properties as object values and passes statistics updates back to the

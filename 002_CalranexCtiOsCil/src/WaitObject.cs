@@ -4,6 +4,7 @@ namespace Calranex.CtiOs.Cil
     using System.Text;
     using System.Threading;
     using Calranex.CtiOs.Util;
+    using Keywords = Calranex.CtiOs.Util.Keywords;
 
     /// <summary>
     /// Lets a thread block until one of a chosen set of event IDs is signalled. The mask stores

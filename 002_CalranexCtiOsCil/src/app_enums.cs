@@ -256,6 +256,13 @@ namespace Calranex.CtiOs.Cil
         eCCallTypeUnspecified = 0
     }
 
+    /// <summary>Event type of an agent-state event; Shutdown resets the session's agent.</summary>
+    public enum ESTypes
+    {
+        ES_Normal = 0,
+        ES_Shutdown = 1
+    }
+
     public enum DesktopType
     {
         eAgentDesktop = 0,
