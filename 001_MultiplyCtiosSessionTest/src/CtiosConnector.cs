@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Calranex.CtiOs.Cil;
-using Calranex.CtiOs.Cil.EventPublisher;
+using static Calranex.CtiOs.Cil.EventPublisher;
 using Calranex.CtiOs.Util.Keywords;
 
 namespace MultiplyCtiosSessionTest
@@ -106,20 +106,20 @@ namespace MultiplyCtiosSessionTest
             var ctiortpHeartBeat = String.Empty;
             Arguments args = new Arguments();
             if (!String.IsNullOrEmpty(ctiosHost))
-                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSHost, ctiosHost);
+                args.SetValue(Enum_CtiOs.CTIOS_CTIOSHOST_A, ctiosHost);
             if (!String.IsNullOrEmpty(ctiosHostOut))
-                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSHostOutput, ctiosHostOut);
+                args.SetValue(Enum_CtiOs.CTIOS_CTIOSHOST_B, ctiosHostOut);
 
             // If the port text is not an integer, the port argument is left out.
             int portNumber;
             if (Int32.TryParse(ctiortpPort, out portNumber))
-                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSPort, portNumber);
+                args.SetValue(Enum_CtiOs.CTIOS_CTIOSPORT_A, portNumber);
             if (Int32.TryParse(ctiortpPortOut, out portNumber))
-                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSPortOutput, portNumber);
+                args.SetValue(Enum_CtiOs.CTIOS_CTIOSPORT_B, portNumber);
 
             int heartbeatInterval;
             if (Int32.TryParse(ctiortpHeartBeat, out heartbeatInterval))
-                args.SetValue(Enum_CtiOs.ClientInputArgs_CTIOSHeartbeatInterval, heartbeatInterval);
+                args.SetValue(Enum_CtiOs.CTIOS_HEARTBEAT, heartbeatInterval);
 
             // Устанавливаем значения изначально как неудачные
             bool isSessionConnected = false;
@@ -128,7 +128,7 @@ namespace MultiplyCtiosSessionTest
             CtiOsSession ctiOsSession = new CtiOsSession();
 
             // Добавляем обработчик события на создание сессии
-            ctiOsSession.AddEventListener(this, SubscriberList.Subscriber_MediaRouter);
+            ctiOsSession.AddEventListener(this, SubscriberList.eAllInOneList);
 
             // Задаем объект ожидания
             var waitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
@@ -143,10 +143,10 @@ namespace MultiplyCtiosSessionTest
             EventHandler connectionFailureHandler = delegate(object sender, EventPublisherEventArgs eventArgs)
             {
                 int errorCode;
-                eventArgs.rArgs.GetValueInt(Enum_CtiOs.CilSessionArg_ErrorCode, out errorCode);
+                eventArgs.rArgs.GetValueInt(Enum_CtiOs.CTIOS_REJECTIONCODE, out errorCode);
                 // A server-unreachable error does not end the wait. The session counts as failed
                 // only on another error code or when Timeout passes with no connection.
-                if (errorCode == (Int32)CilError.Error_MRServerUnreachable)
+                if (errorCode == CilConnection.eConnectFail)
                     return;
                 isSessionConnected = false;
                 waitHandle.Set();
@@ -154,7 +154,7 @@ namespace MultiplyCtiosSessionTest
             OnSessionConnectionFailure += connectionFailureHandler;
             // If Connect is refused at once, the method returns false without waiting.
             var result = ctiOsSession.Connect(args);
-            if (result != CilError.ErrorSuccess)
+            if (result != CilError.CIL_OK)
                 return false;
             // This returns on the first outcome or after Timeout. On timeout, isSessionConnected
             // stays false.
@@ -167,7 +167,7 @@ namespace MultiplyCtiosSessionTest
             // session.
             if (isSessionConnected)
                 ConnectorSession = ctiOsSession;
-            else ctiOsSession.RemoveEventListener(this, SubscriberList.Subscriber_MediaRouter);
+            else ctiOsSession.RemoveEventListener(this, SubscriberList.eAllInOneList);
             return isSessionConnected;
         }
 
@@ -181,13 +181,13 @@ namespace MultiplyCtiosSessionTest
                 return false;
             Agent target = new Agent();
 
-            target.SetValue(Enum_CtiOs.Agent_LoginName, login);
-            target.SetValue(Enum_CtiOs.Agent_Password, password);
-            target.SetValue(Enum_CtiOs.Agent_Extension, instrument);
-            target.SetValue(Enum_CtiOs.Agent_PeripheralID, peripheralId);
+            target.SetValue(Enum_CtiOs.CTIOS_AGENTID, login);
+            target.SetValue(Enum_CtiOs.CTIOS_AGENTPASSWORD, password);
+            target.SetValue(Enum_CtiOs.CTIOS_AGENTINSTRUMENT, instrument);
+            target.SetValue(Enum_CtiOs.CTIOS_PERIPHERALID, peripheralId);
 
             CilError status = ConnectorSession.SetAgent(target);
-            if (status != CilError.ErrorSuccess)
+            if (status != CilError.CIL_OK)
             {
                 return false;
             }
@@ -226,48 +226,48 @@ namespace MultiplyCtiosSessionTest
 
             var eventId = (EventID)eventArgs.iEventID;
 
-            if (eventId == EventID.Event_SystemHeartbeat)
+            if (eventId == EventID.eOnHeartbeat)
                 return;
             
             switch (eventId)
             {
                 // Only this event raises OnSessionConnection, which ends a pending ConnectSession
                 // wait with success.
-                case EventID.Event_CreateSessionReq:
+                case EventID.eOnConnection:
                     Console.WriteLine(@"Session connected. Login={0}", login);
                     if (_OnSessionConnection != null)
                         _OnSessionConnection(sender, eventArgs);
                     break;
 
-                case EventID.Event_CallBegin:
+                case EventID.eCallBeginEvent:
                     Console.WriteLine(@"Call begin. Id = {0}", Id);
                     break;
 
                 // This event is passed to the failure handlers. ConnectSession treats it as a
                 // failed connect unless its error code is server-unreachable.
-                case EventID.Event_IDLECOMPLETE:
+                case EventID.eOnConnectionFailure:
                     if (_OnSessionConnectionFailure != null)
                         _OnSessionConnectionFailure(sender, eventArgs);
                     break;
 
                 // The agent logs in again on every local connection state change, using the same
                 // fields as LoginAgent.
-                case EventID.Event_AgentLocalConnectionStateChange:
+                case EventID.eSetAgentModeEvent:
                     var loginArguments = new Arguments();
-                    loginArguments.SetValue(Enum_CtiOs.Agent_LoginName, login);
-                    loginArguments.SetValue(Enum_CtiOs.Agent_Password, password);
-                    loginArguments.SetValue(Enum_CtiOs.Agent_Extension, instrument);
-                    loginArguments.SetValue(Enum_CtiOs.Agent_PeripheralID, peripheralId);
+                    loginArguments.SetValue(Enum_CtiOs.CTIOS_AGENTID, login);
+                    loginArguments.SetValue(Enum_CtiOs.CTIOS_AGENTPASSWORD, password);
+                    loginArguments.SetValue(Enum_CtiOs.CTIOS_AGENTINSTRUMENT, instrument);
+                    loginArguments.SetValue(Enum_CtiOs.CTIOS_PERIPHERALID, peripheralId);
 
                     CilError status = ConnectorAgent.Login(loginArguments);
-                    if (status != CilError.ErrorSuccess)
+                    if (status != CilError.CIL_OK)
                     {
                         return;
                     }
 
                     // DeviceID is updated only after a successful Login call.
                     string deviceId = null;
-                    ConnectorAgent.GetValueString(Enum_CtiOs.Agent_DeviceID, ref deviceId);
+                    ConnectorAgent.GetValueString(Enum_CtiOs.CTIOS_AGENTINSTRUMENT, out deviceId);
                     DeviceID = deviceId;
 
                     return;
@@ -284,7 +284,7 @@ namespace MultiplyCtiosSessionTest
             if (ConnectorSession != null)
             {
                 ConnectorSession.Disconnect(new Arguments());
-                ConnectorSession.RemoveEventListener(this, SubscriberList.Subscriber_MediaRouter);
+                ConnectorSession.RemoveEventListener(this, SubscriberList.eAllInOneList);
                 ConnectorSession = null;
                 ConnectorAgent = null;
             }
