@@ -37,7 +37,7 @@ namespace CtiOsServer
 		public Arguments Data = new Arguments();
 	}
 
-	public class StandInServer
+	public partial class StandInServer
 	{
 		private TcpListener m_listener;
 		private List<Client> m_clients = new List<Client>();
