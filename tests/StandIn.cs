@@ -21,6 +21,7 @@ public sealed class StandIn : IDisposable
 		Arguments args = new Arguments();
 		args.SetValue(Enum_CtiOs.CTIOS_CTIOSHOST_A, "127.0.0.1");
 		args.SetValue(Enum_CtiOs.CTIOS_CTIOSPORT_A, port);
+		args.SetValue(Enum_CtiOs.CTIOS_CTIOSPORT_B, port);
 		return args;
 	}
 
