@@ -172,8 +172,8 @@ namespace MultiplyCtiosSessionTest
         }
 
         /// <summary>
-        /// This needs ConnectSession to have succeeded first. ConnectorAgent is set only after
-        /// SetAgent succeeds; otherwise it keeps its earlier value.
+        /// This needs ConnectSession to have succeeded first. ConnectorAgent is set before
+        /// SetAgent, because the agent-mode event that logs it in may arrive before SetAgent returns.
         /// </summary>
         public bool LoginAgent()
         {
@@ -186,12 +186,12 @@ namespace MultiplyCtiosSessionTest
             target.SetValue(Enum_CtiOs.CTIOS_AGENTINSTRUMENT, instrument);
             target.SetValue(Enum_CtiOs.CTIOS_PERIPHERALID, peripheralId);
 
+            ConnectorAgent = target;
             CilError status = ConnectorSession.SetAgent(target);
             if (status != CilError.CIL_OK)
             {
                 return false;
             }
-            ConnectorAgent = target;
 
             return true;
         }

@@ -1190,6 +1190,10 @@ namespace Calranex.CtiOs.Cil
                 case EventID.eAgentDeskSettingsConf:
                     OnAgentDeskSettingsConf(cilArgs);
                     break;
+                case EventID.eSupervisorAssistConf:
+                case EventID.eBadCallConf:
+                    FireEvent(EventType.eAgentEvent, eventID, cilArgs);
+                    break;
                 default:
                     // An unknown id is still merged into properties above; only the result code
                     // marks it invalid.

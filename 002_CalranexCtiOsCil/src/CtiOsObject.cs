@@ -1217,6 +1217,7 @@ namespace Calranex.CtiOs.Cil
                 else
                 {
                     string index = System.Threading.Thread.CurrentThread.Name;
+                    if (index == null || "".Equals(index)) index = System.Threading.Thread.CurrentThread.GetHashCode().ToString();
                     arErrors.SetValue( index, iError );
                     InitProperty( Enum_CtiOs.CTIOS_LASTERROR, arErrors );				
                     LOGBYID( TraceLevel.INFO, "ReportError, Code: " + iError + ", Msg: " + iError );
@@ -1243,6 +1244,7 @@ namespace Calranex.CtiOs.Cil
                 else
                 {
                     string index = System.Threading.Thread.CurrentThread.Name;
+                    if (index == null || "".Equals(index)) index = System.Threading.Thread.CurrentThread.GetHashCode().ToString();
                     arErrors.SetValue( index, (int)eError );
                     InitProperty( Enum_CtiOs.CTIOS_LASTERROR, arErrors );				
                     LOGBYID( TraceLevel.INFO, "ReportError, Code: " + (int)eError + ", Msg: " + eError );

@@ -31,7 +31,6 @@ namespace CtiOsServer
 	{
 		public string Uid;
 		public int CallId;
-		public string Caller;
 		public string Dialed;
 		public List<string> Parties = new List<string>();
 		public Arguments Data = new Arguments();
@@ -71,12 +70,12 @@ namespace CtiOsServer
 		}
 
 		/// <summary>Offers an inbound call to an instrument whose agent is logged in.</summary>
-		public bool OfferCall(string instrument, string caller)
+		public bool OfferCall(string instrument)
 		{
 			lock (m_lock)
 			{
 				if (FindAgent(instrument) == null) return false;
-				CallInfo call = NewCall(caller, instrument);
+				CallInfo call = NewCall(instrument);
 				Join(call, instrument, EventID.eCallDeliveredEvent);
 				return true;
 			}
@@ -167,6 +166,7 @@ namespace CtiOsServer
 			Serialize s = new Serialize(0xFFF0);
 			ArgPackager.Pack2(s, message);
 			SendFrame(c, CilPacket.eInfoMessage, s.GetBytes());
+			Forward(c, message);
 		}
 
 		private static Arguments Message(EventID id, string uid)
@@ -189,9 +189,15 @@ namespace CtiOsServer
 				Send(c, Message((EventID)(id + 1), uid));
 				return;
 			}
+			Fail(c, id, uid, FailureCode.eOperationNotSupported);
+		}
+
+		/// <summary>The control failure for a request that can't be done.</summary>
+		private void Fail(Client c, int id, string uid, FailureCode code)
+		{
 			Arguments failure = Message(EventID.eControlFailureConf, uid);
 			failure.SetValue(Enum_CtiOs.CTIOS_FAILEDREQUESTID, id);
-			failure.SetValue(Enum_CtiOs.CTIOS_FAILURECODE, (int)FailureCode.eOperationNotSupported);
+			failure.SetValue(Enum_CtiOs.CTIOS_FAILURECODE, (int)code);
 			Send(c, failure);
 		}
 
@@ -231,7 +237,7 @@ namespace CtiOsServer
 					MakeCall(c, dialed);
 					break;
 				case EventID.eConsultationCallRequest:
-					if (call == null) goto default;
+					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
 					Confirm(c, id, uid);
 					Notify(call, EventID.eCallHeldEvent);
 					MakeCall(c, dialed);
@@ -239,20 +245,23 @@ namespace CtiOsServer
 				case EventID.eAnswerCallRequest:
 				case EventID.eHoldCallRequest:
 				case EventID.eRetrieveCallRequest:
-					if (call == null) goto default;
+					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
 					Confirm(c, id, uid);
 					Notify(call, id == (int)EventID.eAnswerCallRequest ? EventID.eCallEstablishedEvent
 						: id == (int)EventID.eHoldCallRequest ? EventID.eCallHeldEvent : EventID.eCallRetrievedEvent);
 					break;
 				case EventID.eClearCallRequest:
 				case EventID.eClearConnectionRequest:
-					if (call == null) goto default;
+					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
 					Confirm(c, id, uid);
 					Notify(call, id == (int)EventID.eClearCallRequest ? EventID.eCallClearedEvent : EventID.eCallConnectionClearedEvent);
-					foreach (string party in call.Parties.ToArray()) Leave(call, party);
+					if (id == (int)EventID.eClearConnectionRequest) Leave(call, c.Instrument);
+					// A cleared call, or one that has a single party left, ends for all on it.
+					if (id == (int)EventID.eClearCallRequest || call.Parties.Count < 2)
+						foreach (string party in call.Parties.ToArray()) Leave(call, party);
 					break;
 				case EventID.eSetCallDataRequest:
-					if (call == null) goto default;
+					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
 					Confirm(c, id, uid);
 					for (int i = 1; i <= request.NumElements(); i++)
 						if (request.GetElementKey(i, out string key) && key.StartsWith("CallVariable") && request.GetElement(i, out Arg value))
@@ -261,7 +270,7 @@ namespace CtiOsServer
 					break;
 				case EventID.eTransferCallRequest:
 				case EventID.eConferenceCallRequest:
-					if (other == null) goto default;
+					if (other == null) { Fail(c, id, uid, FailureCode.eInvalidObjectState); break; }
 					Confirm(c, id, uid);
 					// The parties of the agent's other call join this one.
 					foreach (string party in other.Parties.ToArray())
@@ -272,13 +281,13 @@ namespace CtiOsServer
 					break;
 				case EventID.eSingleStepTransferRequest:
 				case EventID.eSingleStepConferenceRequest:
-					if (call == null) goto default;
+					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
 					if (FindAgent(dialed) != null) Join(call, dialed, null);
 					Notify(call, id == (int)EventID.eSingleStepTransferRequest ? EventID.eCallTransferredEvent : EventID.eCallConferencedEvent);
 					if (id == (int)EventID.eSingleStepTransferRequest) Leave(call, c.Instrument);
 					break;
 				default:
-					Confirm(c, id, uid);
+					if (!OnSupervisorRequest(c, id, uid, request)) Confirm(c, id, uid);
 					break;
 			}
 		}
@@ -289,6 +298,7 @@ namespace CtiOsServer
 		/// </summary>
 		private void SetSessionMode(Client c, Arguments request)
 		{
+			if (SetMonitorMode(c, request)) return;
 			request.GetValueString(Enum_CtiOs.CTIOS_CILREFID, out c.AgentUid);
 			request.GetValueString(Enum_CtiOs.CTIOS_AGENTID, out c.AgentId);
 			request.GetValueString(Enum_CtiOs.CTIOS_AGENTINSTRUMENT, out c.Instrument);
@@ -334,9 +344,9 @@ namespace CtiOsServer
 			return null;
 		}
 
-		private CallInfo NewCall(string caller, string dialed)
+		private CallInfo NewCall(string dialed)
 		{
-			CallInfo call = new CallInfo { CallId = ++m_lastCallId, Caller = caller, Dialed = dialed };
+			CallInfo call = new CallInfo { CallId = ++m_lastCallId, Dialed = dialed };
 			call.Uid = "call." + call.CallId;
 			m_calls[call.Uid] = call;
 			return call;
@@ -356,7 +366,7 @@ namespace CtiOsServer
 		/// </summary>
 		private void MakeCall(Client c, string dialed)
 		{
-			CallInfo call = NewCall(c.Instrument, dialed);
+			CallInfo call = NewCall(dialed);
 			Join(call, c.Instrument, EventID.eCallOriginatedEvent);
 			if (dialed != null && FindAgent(dialed) != null) Join(call, dialed, EventID.eCallDeliveredEvent);
 		}
@@ -365,7 +375,7 @@ namespace CtiOsServer
 		{
 			Arguments message = Message(id, call.Uid);
 			message.SetValue(Enum_CtiOs.S_CALLID, call.CallId);
-			message.SetValue(Enum_CtiOs.S_DIALEDNUMBER, call.Caller + ">" + call.Dialed);
+			message.SetValue(Enum_CtiOs.S_DIALEDNUMBER, call.Dialed);
 			message.SetValueArguments(call.Data);
 			return message;
 		}

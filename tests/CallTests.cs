@@ -1,0 +1,249 @@
+using System;
+using System.Threading;
+using Calranex.CtiOs.Cil;
+using Calranex.CtiOs.Util.Keywords;
+using Xunit;
+
+public class CallTests
+{
+	static Arguments Number(string number)
+	{
+		Arguments args = new Arguments();
+		args.SetValue(Enum_CtiOs.S_DIALEDNUMBER, number);
+		return args;
+	}
+
+	static string Uid(CtiOsObject call)
+	{
+		Assert.True(call.GetValueString(Enum_CtiOs.CTIOS_UNIQUEOBJECTID, out string uid));
+		return uid;
+	}
+
+	static string Uid(Arguments callEvent)
+	{
+		Assert.True(callEvent.GetValueString(Enum_CtiOs.CTIOS_UNIQUEOBJECTID, out string uid));
+		return uid;
+	}
+
+	/// <summary>The call that a party's session holds under the unique object id of a call event.</summary>
+	static Call CallOf(Listener party, Arguments callEvent)
+	{
+		Assert.True(party.Session.GetObjectFromObjectID(Uid(callEvent), out CtiOsObject call));
+		return (Call)call;
+	}
+
+	/// <summary>The caller's new call, once it has begun and been originated.</summary>
+	static Call Originated(Listener caller)
+	{
+		Call call = CallOf(caller, caller.WaitFor(EventID.eCallBeginEvent));
+		caller.WaitFor(EventID.eCallOriginatedEvent);
+		return call;
+	}
+
+	/// <summary>A party's new call, once it has begun and been delivered.</summary>
+	static Call Delivered(Listener party)
+	{
+		Call call = CallOf(party, party.WaitFor(EventID.eCallBeginEvent));
+		party.WaitFor(EventID.eCallDeliveredEvent);
+		return call;
+	}
+
+	static Call Dial(Listener caller, string number)
+	{
+		Assert.Equal(CilError.CIL_OK, caller.Agent.MakeCall(Number(number)));
+		caller.WaitFor(EventID.eMakeCallConf);
+		return Originated(caller);
+	}
+
+	/// <summary>Answers a party's call and waits until every given session sees it established.</summary>
+	static void Answer(Call call, Listener party, params Listener[] others)
+	{
+		Assert.Equal(CilError.CIL_OK, call.Answer(new Arguments()));
+		party.WaitFor(EventID.eAnswerCallConf);
+		party.WaitFor(EventID.eCallEstablishedEvent);
+		foreach (Listener other in others) other.WaitFor(EventID.eCallEstablishedEvent);
+	}
+
+	static bool NoCalls(Listener party)
+	{
+		return SpinWait.SpinUntil(() => party.Session.GetAllCalls().NumElements() == 0 && party.Session.GetCurrentCall() == null, 5000);
+	}
+
+	[Fact]
+	public void MakeCallGivesBothSessionsTheCall()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true);
+		Call call = Dial(a, "9502");
+		Assert.Equal("call.1", Uid(call));
+		Assert.Same(call, a.Session.GetCurrentCall());
+		Assert.Equal(1, a.Session.GetAllCalls().NumElements());
+		Assert.Same(Delivered(b), b.Session.GetCurrentCall());
+
+		Assert.Equal(CilError.CIL_OK, b.Agent.MakeEmergencyCall(new Arguments()));
+		Assert.Equal("call.2", Uid(Originated(b)));
+		Assert.Equal(2, b.Session.GetAllCalls().NumElements());
+	}
+
+	[Fact]
+	public void CallIsAnsweredControlledAndCleared()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true);
+		Call call = Dial(a, "9502");
+		Answer(Delivered(b), b, a);
+		// Each request, its confirmation, and the call event that both parties then get, if any.
+		var requests = new (Func<Arguments, CilError> Request, EventID Conf, EventID Event)[]
+		{
+			(call.Hold, EventID.eHoldCallConf, EventID.eCallHeldEvent),
+			(call.Retrieve, EventID.eRetrieveCallConf, EventID.eCallRetrievedEvent),
+			(call.Alternate, EventID.eAlternateCallConf, 0),
+			(call.Reconnect, EventID.eReconnectCallConf, 0),
+			(call.Deflect, EventID.eDeflectCallConf, 0),
+			(call.Snapshot, EventID.eSnapshotCallConf, 0),
+			(call.SendDTMFSignal, EventID.eSendDTMFConf, 0),
+			(call.StartRecord, EventID.eCallStartRecordingConf, 0),
+			(call.StopRecord, EventID.eCallStopRecordingConf, 0),
+			(call.Clear, EventID.eClearCallConf, EventID.eCallClearedEvent),
+		};
+		foreach (var r in requests)
+		{
+			Assert.Equal(CilError.CIL_OK, r.Request(new Arguments()));
+			a.WaitFor(r.Conf);
+			if (r.Event != 0) foreach (Listener party in new[] { a, b }) party.WaitFor(r.Event);
+		}
+		foreach (Listener party in new[] { a, b })
+		{
+			party.WaitFor(EventID.eCallEndEvent);
+			Assert.True(NoCalls(party));
+		}
+	}
+
+	[Fact]
+	public void CallRequestsWithoutArgumentsOrSessionAreRefused()
+	{
+		Assert.Equal(CilError.E_CTIOS_INVALID_SESSION, new Agent().MakeCall(new Arguments()));
+		Assert.Equal(CilError.E_CTIOS_INVALID_ARGUMENT, new Agent().MakeEmergencyCall(null));
+		Assert.Equal(CilError.E_CTIOS_INVALID_SESSION, new Call().Answer(new Arguments()));
+		Assert.Equal(CilError.E_CTIOS_INVALID_ARGUMENT, new Call().Hold(null));
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ConsultCallIsTransferredOrConferenced(bool transfer)
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true), c = standIn.AgentSession("AG3", "9503", true);
+		Call call = Dial(a, "9502");
+		Answer(Delivered(b), b, a);
+		Assert.Equal(CilError.CIL_OK, call.MakeConsultCall(Number("9503")));
+		a.WaitFor(EventID.eConsultationCallConf);
+		a.WaitFor(EventID.eCallHeldEvent);
+		b.WaitFor(EventID.eCallHeldEvent);
+		Originated(a);
+		Answer(Delivered(c), c, a);
+
+		Assert.Equal(CilError.CIL_OK, transfer ? call.Transfer(new Arguments()) : call.Conference(new Arguments()));
+		EventID done = transfer ? EventID.eCallTransferredEvent : EventID.eCallConferencedEvent;
+		a.WaitFor(transfer ? EventID.eTransferCallConf : EventID.eConferenceCallConf);
+		foreach (Listener party in new[] { a, b, c }) Assert.Equal(Uid(call), Uid(party.WaitFor(done)));
+		Assert.Equal(1, c.Session.GetAllCalls().NumElements());
+		if (transfer)
+		{
+			Assert.True(NoCalls(a));
+			return;
+		}
+		// The conference goes on without the party that leaves it.
+		Assert.Equal(1, a.Session.GetAllCalls().NumElements());
+		Assert.Equal(CilError.CIL_OK, c.Session.GetCurrentCall().ClearConnection(new Arguments()));
+		c.WaitFor(EventID.eClearConnectionConf);
+		foreach (Listener party in new[] { a, b, c }) party.WaitFor(EventID.eCallConnectionClearedEvent);
+		c.WaitFor(EventID.eCallEndEvent);
+		Assert.True(NoCalls(c));
+		Assert.Same(call, a.Session.GetCurrentCall());
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void SingleStepTransferOrConferenceBringsInTheNumber(bool transfer)
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true), c = standIn.AgentSession("AG3", "9503", true);
+		Call call = Dial(a, "9502");
+		Answer(Delivered(b), b, a);
+		Assert.Equal(CilError.CIL_OK, transfer ? call.SingleStepTransfer(Number("9503")) : call.SingleStepConference(Number("9503")));
+		EventID done = transfer ? EventID.eCallTransferredEvent : EventID.eCallConferencedEvent;
+		c.WaitFor(EventID.eCallBeginEvent);
+		foreach (Listener party in new[] { a, b, c }) party.WaitFor(done);
+		if (transfer) Assert.True(NoCalls(a));
+		else Assert.Same(call, a.Session.GetCurrentCall());
+	}
+
+	[Fact]
+	public void TransferWithoutAConsultCallFails()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true);
+		Call call = Dial(a, "9502");
+		Assert.Equal(CilError.E_CTIOS_INVALID_ARGUMENT, call.Transfer(null));
+		Assert.Equal(CilError.CIL_OK, call.Transfer(new Arguments()));
+		Assert.True(a.WaitFor(EventID.eControlFailureConf).GetValueInt(Enum_CtiOs.CTIOS_FAILEDREQUESTID, out int request));
+		Assert.Equal((int)EventID.eTransferCallRequest, request);
+	}
+
+	[Fact]
+	public void CurrentCallFollowsSetCurrentCallAndCallDataIsKept()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true), c = standIn.AgentSession("AG3", "9503", true);
+		Call first = Dial(a, "9502"), second = Dial(a, "9503");
+		Delivered(b);
+		Call theirs = Delivered(c);
+		Assert.Same(first, a.Session.GetCurrentCall());
+		Assert.Equal(CilError.CIL_OK, a.Session.SetCurrentCall(second));
+		Assert.True(a.WaitFor(EventID.eOnCurrentCallChanged).GetValueString(Enum_CtiOs.CTIOS_OBJECTID, out string uid));
+		Assert.Equal(Uid(second), uid);
+		Assert.Same(second, a.Session.GetCurrentCall());
+
+		Arguments data = new Arguments();
+		data.SetValue(Enum_CtiOs.S_CALLVARIABLE1, "order 42");
+		Assert.Equal(CilError.CIL_OK, second.SetCallData(data));
+		a.WaitFor(EventID.eCallDataUpdateEvent);
+		c.WaitFor(EventID.eCallDataUpdateEvent);
+		foreach (Call call in new[] { second, theirs })
+		{
+			Assert.True(call.GetCallData().GetValueString(Enum_CtiOs.S_CALLVARIABLE1, out string value));
+			Assert.Equal("order 42", value);
+		}
+	}
+
+	[Fact]
+	public void SetCurrentCallRefusesACallTheSessionDoesNotHold()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true);
+		Call call = Dial(a, "9502");
+		Assert.Equal(CilError.E_CTIOS_INVALID_CALL, a.Session.SetCurrentCall(Delivered(b)));
+		Assert.Equal(CilError.E_CTIOS_CALL_ALREADY_CURRENT_IN_SESSION, a.Session.SetCurrentCall(call));
+	}
+
+	[Fact]
+	public void WaitObjectWakesOnAnEventInItsMaskAndTimesOutOtherwise()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true);
+		Arguments mask = new Arguments();
+		mask.SetValue("1", (int)EventID.eCallEstablishedEvent);
+		mask.SetValue("2", (int)EventID.eCallClearedEvent);
+		WaitObject wait = a.Session.CreateWaitObject(mask);
+		Assert.True(standIn.Server.OfferCall("9501"));
+		Call call = Delivered(a);
+		Assert.Equal(WaitObject.EVENT_WAIT_TIMEDOUT, wait.WaitOnMultipleEvents(100));
+		Assert.Equal(CilError.CIL_OK, call.Answer(new Arguments()));
+		Assert.Equal(WaitObject.EVENT_SIGNALED, wait.WaitOnMultipleEvents(5000));
+		Assert.Equal(EventID.eCallEstablishedEvent, wait.GetTriggerEvent());
+		a.Session.DestroyWaitObject(wait);
+	}
+}
