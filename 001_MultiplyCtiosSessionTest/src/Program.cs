@@ -43,6 +43,8 @@ namespace MultiplyCtiosSessionTest
             // The process stays alive here so event output keeps printing until a key is pressed.
             Console.WriteLine(@"Press any key to exit...");
             Console.ReadKey();
+            Connector1.Dispose();
+            Connector2.Dispose();
         }
     }
 }

@@ -419,9 +419,18 @@ namespace Calranex.CtiOs.Cil
                 case EventID.eOnConnection                :
                 case EventID.eOnConnectionClosed                :
                 case EventID.eOnConnectionFailure                :
-                case EventID.eOnConnectionRejected: case EventID.eOnCILError: case EventID.eCTIOSFailureEvent: case EventID.eOnHeartbeat:
-                case EventID.eOnMissingHeartbeat: case EventID.eOnMonitorModeEstablished: case EventID.eLogToServerConf: case EventID.eIdentifyClientConf:
-                case EventID.eAgentPrecallEvent: case EventID.eAgentPrecallAbortEvent: case EventID.eMonitoredAgentPrecallEvent: case EventID.eMonitoredAgentPrecallAbortEvent:
+                case EventID.eOnConnectionRejected              :
+                case EventID.eOnCILError                        :
+                case EventID.eCTIOSFailureEvent                 :
+                case EventID.eOnHeartbeat                       :
+                case EventID.eOnMissingHeartbeat                :
+                case EventID.eOnMonitorModeEstablished          :
+                case EventID.eLogToServerConf                   :
+                case EventID.eIdentifyClientConf                :
+                case EventID.eAgentPrecallEvent                 :
+                case EventID.eAgentPrecallAbortEvent            :
+                case EventID.eMonitoredAgentPrecallEvent        :
+                case EventID.eMonitoredAgentPrecallAbortEvent   :
                 case EventID.eBeginReconnectionEvent            :
                 case EventID.eBeginRecoveryEvent                :
                 case EventID.eEndReconnectionEvent              :
@@ -641,9 +650,18 @@ namespace Calranex.CtiOs.Cil
                     case (EventID.eSessionEventBegin)              :
                     case (EventID.eOnConnectionClosed)             :
                     case (EventID.eOnConnectionFailure)             :
-                    case EventID.eOnConnectionRejected: case EventID.eOnCILError: case EventID.eCTIOSFailureEvent: case EventID.eOnHeartbeat:
-                    case EventID.eOnMissingHeartbeat: case EventID.eOnMonitorModeEstablished: case EventID.eLogToServerConf: case EventID.eIdentifyClientConf:
-                    case EventID.eAgentPrecallEvent: case EventID.eAgentPrecallAbortEvent: case EventID.eMonitoredAgentPrecallEvent: case EventID.eMonitoredAgentPrecallAbortEvent:
+                    case (EventID.eOnConnectionRejected)           :
+                    case (EventID.eOnCILError)                     :
+                    case (EventID.eCTIOSFailureEvent)              :
+                    case (EventID.eOnHeartbeat)                    :
+                    case (EventID.eOnMissingHeartbeat)             :
+                    case (EventID.eOnMonitorModeEstablished)       :
+                    case (EventID.eLogToServerConf)                :
+                    case (EventID.eIdentifyClientConf)             :
+                    case (EventID.eAgentPrecallEvent)              :
+                    case (EventID.eAgentPrecallAbortEvent)         :
+                    case (EventID.eMonitoredAgentPrecallEvent)     :
+                    case (EventID.eMonitoredAgentPrecallAbortEvent) :
                     case (EventID.eBeginReconnectionEvent)         :
                     case (EventID.eBeginRecoveryEvent)             :
                     case (EventID.eEndReconnectionEvent)           :
