@@ -79,28 +79,81 @@ public class CallTests
 		Assert.Same(call, a.Session.GetCurrentCall());
 		Assert.Equal(1, a.Session.GetAllCalls().NumElements());
 		Assert.Same(Delivered(b), b.Session.GetCurrentCall());
+	}
 
+	[Fact]
+	public void EmergencyCallReachesTheSupervisorThatMonitorsTheAgent()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true);
+		Dial(a, "9502");
+		Delivered(b);
+		// With no one monitoring the agent, the request is refused.
 		Assert.Equal(CilError.CIL_OK, b.Agent.MakeEmergencyCall(new Arguments()));
+		Assert.True(b.WaitFor(EventID.eControlFailureConf).GetValueInt(Enum_CtiOs.CTIOS_FAILURECODE, out int code));
+		Assert.Equal((int)FailureCode.eInvalidObjectState, code);
+
+		Listener sv = standIn.AgentSession("SV1", "9600", true);
+		Assert.Equal(CilError.CIL_OK, sv.Agent.StartMonitoringAgentTeam(new Arguments()));
+		sv.WaitFor(EventID.eMonitoredAgentStateChange);
+		Assert.Equal(CilError.CIL_OK, b.Agent.MakeEmergencyCall(new Arguments()));
+		Arguments emergency = sv.WaitFor(EventID.eEmergencyCallEvent);
+		Assert.True(emergency.GetValueString(Enum_CtiOs.CTIOS_AGENTID, out string agent) && agent == "AG2");
+		Assert.True(emergency.GetValueString(Enum_CtiOs.CTIOS_CALLREFERENCE, out string reference) && reference == "call.1");
 		Assert.Equal("call.2", Uid(Originated(b)));
 		Assert.Equal(2, b.Session.GetAllCalls().NumElements());
+		Assert.Equal("call.2", Uid(Delivered(sv)));
+	}
+
+	[Fact]
+	public void RequestsThatMissTheStateOrTheNumberAreRefused()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true);
+		Assert.Equal(CilError.CIL_OK, a.Agent.SetAgentState(new Arguments()));
+		Assert.Equal(CilError.CIL_OK, a.Agent.MakeCall(new Arguments()));
+		foreach (EventID request in new[] { EventID.eSetAgentStateRequest, EventID.eMakeCallRequest })
+		{
+			Arguments failure = a.WaitFor(EventID.eControlFailureConf);
+			Assert.True(failure.GetValueInt(Enum_CtiOs.CTIOS_FAILEDREQUESTID, out int id) && id == (int)request);
+			Assert.True(failure.GetValueInt(Enum_CtiOs.CTIOS_FAILURECODE, out int code) && code == (int)FailureCode.eRequiredArgMissing);
+		}
+		Assert.Equal((int)AgentState.eNotReady, standIn.Server.GetAgentState("AG1"));
+		Assert.True(NoCalls(a));
 	}
 
 	[Fact]
 	public void CallIsAnsweredControlledAndCleared()
 	{
 		using StandIn standIn = new StandIn();
-		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true);
+		Listener a = standIn.AgentSession("AG1", "9501", true), b = standIn.AgentSession("AG2", "9502", true), c = standIn.AgentSession("AG3", "9503", true);
 		Call call = Dial(a, "9502");
 		Answer(Delivered(b), b, a);
+		Assert.Equal(CilError.CIL_OK, call.Snapshot(new Arguments()));
+		Arguments snapshot = a.WaitFor(EventID.eSnapshotCallConf);
+		Assert.True(snapshot.GetValueInt(Enum_CtiOs.S_CALLID, out int callId) && callId == 1);
+		Assert.True(snapshot.GetValueString(Enum_CtiOs.S_DIALEDNUMBER, out string dialed) && dialed == "9502");
+
+		// Alternate holds the consult call and retrieves the first; Reconnect leaves the consult call.
+		Assert.Equal(CilError.CIL_OK, call.MakeConsultCall(Number("9503")));
+		a.WaitFor(EventID.eConsultationCallConf);
+		Call consult = Originated(a);
+		Answer(Delivered(c), c, a);
+		Assert.Equal(CilError.CIL_OK, consult.Alternate(new Arguments()));
+		a.WaitFor(EventID.eAlternateCallConf);
+		foreach (Listener party in new[] { a, c }) Assert.Equal(Uid(consult), Uid(party.WaitFor(EventID.eCallHeldEvent)));
+		foreach (Listener party in new[] { a, b }) Assert.Equal(Uid(call), Uid(party.WaitFor(EventID.eCallRetrievedEvent)));
+		Assert.Equal(CilError.CIL_OK, consult.Reconnect(new Arguments()));
+		a.WaitFor(EventID.eReconnectCallConf);
+		foreach (Listener party in new[] { a, c }) Assert.Equal(Uid(consult), Uid(party.WaitFor(EventID.eCallEndEvent)));
+		foreach (Listener party in new[] { a, b }) Assert.Equal(Uid(call), Uid(party.WaitFor(EventID.eCallRetrievedEvent)));
+		Assert.True(NoCalls(c));
+
 		// Each request, its confirmation, and the call event that both parties then get, if any.
 		var requests = new (Func<Arguments, CilError> Request, EventID Conf, EventID Event)[]
 		{
 			(call.Hold, EventID.eHoldCallConf, EventID.eCallHeldEvent),
 			(call.Retrieve, EventID.eRetrieveCallConf, EventID.eCallRetrievedEvent),
-			(call.Alternate, EventID.eAlternateCallConf, 0),
-			(call.Reconnect, EventID.eReconnectCallConf, 0),
-			(call.Deflect, EventID.eDeflectCallConf, 0),
-			(call.Snapshot, EventID.eSnapshotCallConf, 0),
 			(call.SendDTMFSignal, EventID.eSendDTMFConf, 0),
 			(call.StartRecord, EventID.eCallStartRecordingConf, 0),
 			(call.StopRecord, EventID.eCallStopRecordingConf, 0),
@@ -117,6 +170,18 @@ public class CallTests
 			party.WaitFor(EventID.eCallEndEvent);
 			Assert.True(NoCalls(party));
 		}
+
+		// Deflect sends a delivered call on to a logged-in agent's number, and to no other.
+		Assert.True(standIn.Server.OfferCall("9503"));
+		Call offered = Delivered(c);
+		Assert.Equal(CilError.CIL_OK, offered.Deflect(Number("9999")));
+		c.WaitFor(EventID.eControlFailureConf);
+		Assert.Equal(CilError.CIL_OK, offered.Deflect(Number("9501")));
+		c.WaitFor(EventID.eDeflectCallConf);
+		c.WaitFor(EventID.eCallDivertedEvent);
+		c.WaitFor(EventID.eCallEndEvent);
+		Assert.Equal(Uid(offered), Uid(Delivered(a)));
+		Assert.True(NoCalls(c));
 	}
 
 	[Fact]
@@ -174,6 +239,7 @@ public class CallTests
 		Call call = Dial(a, "9502");
 		Answer(Delivered(b), b, a);
 		Assert.Equal(CilError.CIL_OK, transfer ? call.SingleStepTransfer(Number("9503")) : call.SingleStepConference(Number("9503")));
+		a.WaitFor(transfer ? EventID.eTransferCallConf : EventID.eConferenceCallConf);
 		EventID done = transfer ? EventID.eCallTransferredEvent : EventID.eCallConferencedEvent;
 		c.WaitFor(EventID.eCallBeginEvent);
 		foreach (Listener party in new[] { a, b, c }) party.WaitFor(done);

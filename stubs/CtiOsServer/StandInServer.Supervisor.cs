@@ -1,7 +1,7 @@
 // Part of the stand-in for the CTI OS server, which can't be had here (see Program.cs): monitor
-// mode, statistics, supervisor monitoring, chat and the desktop settings download. It answers
-// from the agents, states and calls that StandInServer.cs keeps, from the skill-group table below
-// and from DesktopSettings.txt.
+// mode, statistics, supervisor monitoring, emergency calls, chat and the desktop settings
+// download. It answers from the agents, states and calls that StandInServer.cs keeps, from the
+// skill-group table below and from DesktopSettings.txt.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -194,6 +194,9 @@ namespace CtiOsServer
 						foreach (string party in supervised.Parties.ToArray())
 							if (party != c.Instrument) Leave(supervised, party);
 					return true;
+				case EventID.eEmergencyCallRequest:
+					EmergencyCall(c, id, uid, request);
+					return true;
 				case EventID.eSendChatMessageReq:
 					// The request names the addressed agent under AgentID; the chat event names
 					// the sender there and carries the request's other keys as they came.
@@ -212,6 +215,27 @@ namespace CtiOsServer
 					return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// An emergency call: the sessions that monitor the agent are told, and the call goes to the
+		/// first of their logged-in agents. With no one monitoring the agent, nothing is done.
+		/// </summary>
+		private void EmergencyCall(Client c, int id, string uid, Arguments request)
+		{
+			List<Client> supervisors = m_clients.FindAll(m => m != c && m.AgentId != null && m_agentStates[m.AgentId] != (int)AgentState.eLogout
+				&& m_watches.TryGetValue(m, out Watch watch) && watch.Filter == null && Monitors(m, watch, c));
+			if (supervisors.Count == 0) { Fail(c, id, uid, FailureCode.eInvalidObjectState); return; }
+			Confirm(c, id, uid);
+			request.GetValueString(Enum_CtiOs.CTIOS_CALLREFERENCE, out string reference);
+			foreach (Client supervisor in supervisors)
+			{
+				Introduce(supervisor, m_watches[supervisor], c);
+				Arguments emergency = AgentMessage(c, EventID.eEmergencyCallEvent);
+				if (reference != null) emergency.SetValue(Enum_CtiOs.CTIOS_CALLREFERENCE, reference);
+				Send(supervisor, emergency);
+			}
+			MakeCall(c, supervisors[0].Instrument);
 		}
 
 		/// <summary>A supervisor's team: the other agents logged in on its peripheral, or on any.</summary>

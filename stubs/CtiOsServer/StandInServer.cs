@@ -209,6 +209,13 @@ namespace CtiOsServer
 			Console.WriteLine("[" + c.Id + "] <- " + CtiOs_EnumStrings.EventIDToString((EventID)id) + " " + request);
 			CallInfo call = uid != null && m_calls.TryGetValue(uid, out CallInfo found) ? found : null;
 			CallInfo other = call == null ? null : OtherCall(call, c.Instrument);
+			// A request that dials needs the number.
+			if (string.IsNullOrEmpty(dialed) && (id == (int)EventID.eMakeCallRequest || id == (int)EventID.eConsultationCallRequest || id == (int)EventID.eDeflectCallRequest
+				|| id == (int)EventID.eSingleStepTransferRequest || id == (int)EventID.eSingleStepConferenceRequest))
+			{
+				Fail(c, id, uid, FailureCode.eRequiredArgMissing);
+				return;
+			}
 			switch ((EventID)id)
 			{
 				case EventID.eIdentifyClientRequest:
@@ -221,7 +228,7 @@ namespace CtiOsServer
 					SetSessionMode(c, request);
 					break;
 				case EventID.eSetAgentStateRequest:
-					request.GetValueInt(Enum_CtiOs.CTIOS_AGENTSTATE, out int state);
+					if (!request.GetValueInt(Enum_CtiOs.CTIOS_AGENTSTATE, out int state)) { Fail(c, id, uid, FailureCode.eRequiredArgMissing); break; }
 					Confirm(c, id, uid);
 					// A login leaves the agent not ready; other states are taken as asked.
 					SetAgentState(c, state == (int)AgentState.eLogin ? (int)AgentState.eNotReady : state);
@@ -232,7 +239,6 @@ namespace CtiOsServer
 					Send(c, agent);
 					break;
 				case EventID.eMakeCallRequest:
-				case EventID.eEmergencyCallRequest:
 					Confirm(c, id, uid);
 					MakeCall(c, dialed);
 					break;
@@ -254,11 +260,34 @@ namespace CtiOsServer
 				case EventID.eClearConnectionRequest:
 					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
 					Confirm(c, id, uid);
-					Notify(call, id == (int)EventID.eClearCallRequest ? EventID.eCallClearedEvent : EventID.eCallConnectionClearedEvent);
-					if (id == (int)EventID.eClearConnectionRequest) Leave(call, c.Instrument);
-					// A cleared call, or one that has a single party left, ends for all on it.
-					if (id == (int)EventID.eClearCallRequest || call.Parties.Count < 2)
-						foreach (string party in call.Parties.ToArray()) Leave(call, party);
+					if (id == (int)EventID.eClearConnectionRequest) { ClearConnection(call, c.Instrument); break; }
+					Notify(call, EventID.eCallClearedEvent);
+					foreach (string party in call.Parties.ToArray()) Leave(call, party);
+					break;
+				case EventID.eAlternateCallRequest:
+				case EventID.eReconnectCallRequest:
+					if (other == null) { Fail(c, id, uid, FailureCode.eInvalidObjectState); break; }
+					Confirm(c, id, uid);
+					// Alternate holds this call; Reconnect leaves it. The other call is retrieved.
+					if (id == (int)EventID.eAlternateCallRequest) Notify(call, EventID.eCallHeldEvent);
+					else ClearConnection(call, c.Instrument);
+					Notify(other, EventID.eCallRetrievedEvent);
+					break;
+				case EventID.eDeflectCallRequest:
+					// Only a call delivered to the agent's instrument goes on to a logged-in agent.
+					if (call == null || call.Dialed != c.Instrument || !call.Parties.Contains(c.Instrument) || FindAgent(dialed) == null)
+					{
+						Fail(c, id, uid, FailureCode.eInvalidObjectState);
+						break;
+					}
+					Confirm(c, id, uid);
+					SendToParty(call, c.Instrument, EventID.eCallDivertedEvent);
+					Join(call, dialed, EventID.eCallDeliveredEvent);
+					Leave(call, c.Instrument);
+					break;
+				case EventID.eSnapshotCallRequest:
+					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
+					Send(c, CallMessage(call, EventID.eSnapshotCallConf));
 					break;
 				case EventID.eSetCallDataRequest:
 					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
@@ -282,9 +311,13 @@ namespace CtiOsServer
 				case EventID.eSingleStepTransferRequest:
 				case EventID.eSingleStepConferenceRequest:
 					if (call == null) { Fail(c, id, uid, FailureCode.eUnknownObjectID); break; }
+					// EventID has no confirmation of its own for these: they are confirmed as a
+					// transfer and a conference.
+					bool single = id == (int)EventID.eSingleStepTransferRequest;
+					Send(c, Message(single ? EventID.eTransferCallConf : EventID.eConferenceCallConf, uid));
 					if (FindAgent(dialed) != null) Join(call, dialed, null);
-					Notify(call, id == (int)EventID.eSingleStepTransferRequest ? EventID.eCallTransferredEvent : EventID.eCallConferencedEvent);
-					if (id == (int)EventID.eSingleStepTransferRequest) Leave(call, c.Instrument);
+					Notify(call, single ? EventID.eCallTransferredEvent : EventID.eCallConferencedEvent);
+					if (single) Leave(call, c.Instrument);
 					break;
 				default:
 					if (!OnSupervisorRequest(c, id, uid, request)) Confirm(c, id, uid);
@@ -400,6 +433,15 @@ namespace CtiOsServer
 			if (!call.Parties.Remove(party)) return;
 			SendToParty(call, party, EventID.eCallEndEvent);
 			if (call.Parties.Count == 0) m_calls.Remove(call.Uid);
+		}
+
+		/// <summary>A party's connection is cleared; a call with a single party left ends for all on it.</summary>
+		private void ClearConnection(CallInfo call, string party)
+		{
+			Notify(call, EventID.eCallConnectionClearedEvent);
+			Leave(call, party);
+			if (call.Parties.Count < 2)
+				foreach (string other in call.Parties.ToArray()) Leave(call, other);
 		}
 
 		private void Notify(CallInfo call, EventID id)
