@@ -223,8 +223,7 @@ namespace CtiOsServer
 		/// </summary>
 		private void EmergencyCall(Client c, int id, string uid, Arguments request)
 		{
-			List<Client> supervisors = m_clients.FindAll(m => m != c && m.AgentId != null && m_agentStates[m.AgentId] != (int)AgentState.eLogout
-				&& m_watches.TryGetValue(m, out Watch watch) && watch.Filter == null && Monitors(m, watch, c));
+			List<Client> supervisors = Team(c, true).FindAll(m => m_watches.TryGetValue(m, out Watch watch) && Monitors(m, watch, c));
 			if (supervisors.Count == 0) { Fail(c, id, uid, FailureCode.eInvalidObjectState); return; }
 			Confirm(c, id, uid);
 			request.GetValueString(Enum_CtiOs.CTIOS_CALLREFERENCE, out string reference);
