@@ -131,7 +131,7 @@ namespace MultiplyCtiosSessionTest
             ctiOsSession.AddEventListener(this, SubscriberList.eAllInOneList);
 
             // Задаем объект ожидания
-            var waitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
+            using var waitHandle = new EventWaitHandle(false, EventResetMode.ManualReset);
             // Both handlers are attached before Connect, so an outcome raised during the connect
             // is not missed. They write the captured local and release the wait.
             EventHandler onConnectionHandler = delegate(object sender, EventPublisherEventArgs eventArgs)
@@ -154,20 +154,23 @@ namespace MultiplyCtiosSessionTest
             OnSessionConnectionFailure += connectionFailureHandler;
             // If Connect is refused at once, the method returns false without waiting.
             var result = ctiOsSession.Connect(args);
-            if (result != CilError.CIL_OK)
-                return false;
             // This returns on the first outcome or after Timeout. On timeout, isSessionConnected
             // stays false.
-            waitHandle.WaitOne(Timeout);
+            if (result == CilError.CIL_OK)
+                waitHandle.WaitOne(Timeout);
             // The handlers are detached so later events no longer set this call's wait handle or
             // local flag.
             OnSessionConnection -= onConnectionHandler;
             OnSessionConnectionFailure -= connectionFailureHandler;
-            // Only a connected session is kept. On failure, this object stops listening to that
-            // session.
+            // Only a connected session is kept. On failure, the session is disconnected, so it
+            // stops its connect attempts, and this object stops listening to it.
             if (isSessionConnected)
                 ConnectorSession = ctiOsSession;
-            else ctiOsSession.RemoveEventListener(this, SubscriberList.eAllInOneList);
+            else
+            {
+                ctiOsSession.Disconnect(new Arguments());
+                ctiOsSession.RemoveEventListener(this, SubscriberList.eAllInOneList);
+            }
             return isSessionConnected;
         }
 
@@ -251,8 +254,10 @@ namespace MultiplyCtiosSessionTest
                     break;
 
                 // The agent logs in again on every local connection state change, using the same
-                // fields as LoginAgent.
+                // fields as LoginAgent. Before LoginAgent has set the agent there is none to log in.
                 case EventID.eSetAgentModeEvent:
+                    if (ConnectorAgent == null)
+                        return;
                     var loginArguments = new Arguments();
                     loginArguments.SetValue(Enum_CtiOs.CTIOS_AGENTID, login);
                     loginArguments.SetValue(Enum_CtiOs.CTIOS_AGENTPASSWORD, password);
