@@ -33,6 +33,44 @@ public class ArgumentsTests
 		Assert.True(back.GetValueArray(Enum_CtiOs.CTIOS_PERIPHERALONLINESTATUS, out Arguments inner));
 		Assert.True(inner.GetValueInt("5001", out int online));
 		Assert.Equal(1, online);
+
+		// Data cut off inside an embedded array's key gives no half-read array.
+		ArgArguments embedded = new ArgArguments();
+		embedded.SetValue(nested);
+		Arguments holder = new Arguments();
+		holder.SetValue("Embedded", embedded);
+		Serialize whole = new Serialize(4000);
+		ArgPackager.Pack2(whole, holder);
+		Arguments cut = (Arguments)ArgPackager.Unpack2(new Serialize(whole.GetBytes(), whole.GetLength() - 4, 4000));
+		Assert.Equal(0, cut.NumElements());
+	}
+
+	[Fact]
+	public void TextThatIsNoNumberOrBooleanConvertsToNothing()
+	{
+		Arg nothing = new Arg();
+		nothing.SetValue((string)null);
+		Assert.False(nothing.GetValueBool(out bool flag));
+		Arg huge = new Arg();
+		huge.SetValue("99999999999999999999");
+		Assert.False(huge.GetValueInt(out int number));
+		Assert.False(huge.GetValueBool(out flag));
+	}
+
+	[Fact]
+	public void OverwritingAKeyKeepsTheElementsInReach()
+	{
+		Arguments args = new Arguments();
+		args.SetValue("a", 1);
+		args.SetValue("b", 2);
+		Assert.True(args.GetElementKey(1, out string key));
+		Arg three = new Arg();
+		three.SetValue(3);
+		Assert.True(args.SetValue("a", three));
+		Assert.True(args.GetElementKey(2, out key));
+		Assert.Equal("b", key);
+		Assert.True(args.GetElementInt(1, out int value));
+		Assert.Equal(3, value);
 	}
 
 	[Fact]

@@ -1,6 +1,9 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Calranex.CtiOs.Cil;
+using Calranex.CtiOs.Util;
 using Calranex.CtiOs.Util.Keywords;
 using Xunit;
 
@@ -282,6 +285,67 @@ public class CallTests
 		{
 			Assert.True(call.GetCallData().GetValueString(Enum_CtiOs.S_CALLVARIABLE1, out string value));
 			Assert.Equal("order 42", value);
+		}
+	}
+
+	[Fact]
+	public void EndedCallsLeaveTheSessionAndTheLastOneLeftIsCurrent()
+	{
+		using StandIn standIn = new StandIn();
+		Listener a = standIn.AgentSession("AG1", "9501", true);
+		Call first = Dial(a, "9601"), second = Dial(a, "9602"), third = Dial(a, "9603");
+		Assert.Same(first, a.Session.GetCurrentCall());
+		Assert.Equal(CilError.CIL_OK, first.Clear(new Arguments()));
+		Assert.True(SpinWait.SpinUntil(() => a.Session.GetCurrentCall() == null, 5000));
+		Assert.Equal(CilError.CIL_OK, second.Clear(new Arguments()));
+		Assert.True(SpinWait.SpinUntil(() => a.Session.GetCurrentCall() == third && a.Session.GetAllCalls().NumElements() == 1, 5000));
+	}
+
+	[Fact]
+	public void CallReportedUnderANewIdKeepsItsObject()
+	{
+		TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+		server.Start();
+		Listener listener = new Listener { Session = new CtiOsSession() };
+		listener.Session.AddEventListener(listener, SubscriberList.eAllInOneList);
+		listener.Session.Connect(StandIn.ConnectArgs(((IPEndPoint)server.LocalEndpoint).Port));
+		using TcpClient client = server.AcceptTcpClient();
+		StreamPort port = new StreamPort { Stream = client.GetStream() };
+		port.Stream.ReadExactly(new byte[13]);
+		port.Send(CilPacket.eOpenLinkResponse, new byte[] { 2 });
+		listener.WaitFor(EventID.eOnConnection);
+
+		Arguments begin = new Arguments();
+		begin.SetValue(Enum_CtiOs.CTIOS_EVENTID, (int)EventID.eCallBeginEvent);
+		begin.SetValue(Enum_CtiOs.CTIOS_UNIQUEOBJECTID, "call.1");
+		port.Send(begin);
+		Call call = CallOf(listener, listener.WaitFor(EventID.eCallBeginEvent));
+		// The server names the call anew, with its old id as the LRM id.
+		Arguments update = new Arguments();
+		update.SetValue(Enum_CtiOs.CTIOS_EVENTID, (int)EventID.eCallDataUpdateEvent);
+		update.SetValue(Enum_CtiOs.CTIOS_UNIQUEOBJECTID, "call.9");
+		update.SetValue(Enum_CtiOs.eLrmUniqueObjectID, "call.1");
+		port.Send(update);
+		listener.WaitFor(EventID.eCallDataUpdateEvent);
+		Assert.True(listener.Session.GetObjectFromObjectID("call.9", out CtiOsObject renamed));
+		Assert.Same(call, renamed);
+		server.Stop();
+	}
+
+	/// <summary>Writes the library's own packets to a server-side stream.</summary>
+	sealed class StreamPort : NetPort
+	{
+		public NetworkStream Stream;
+
+		public override int SendData(byte[] byteBuf) { Stream.Write(byteBuf); return byteBuf.Length; }
+
+		public void Send(byte code, byte[] data) { new CilPacket(data, data.Length, code, 1, true).WriteToPort(this); }
+
+		public void Send(Arguments message)
+		{
+			Serialize packed = new Serialize(4000);
+			ArgPackager.Pack2(packed, message);
+			Send(CilPacket.eInfoMessage, packed.GetBytes());
 		}
 	}
 

@@ -29,6 +29,8 @@ public class SessionTests
 		Assert.True(listener.WaitFor(EventID.eOnConnectionFailure).GetValueInt(Enum_CtiOs.CTIOS_REJECTIONCODE, out int reason));
 		Assert.Equal(CilConnection.eConnectFail, reason);
 		listener.WaitFor(EventID.eOnConnectionFailure);
+		// A connection that never opened sends nothing, and says so.
+		Assert.Equal(-1, new CilConnection("127.0.0.1", 1, 0, 0, false, null).SendData(new byte[1], 1));
 	}
 
 	[Fact]
@@ -53,11 +55,18 @@ public class SessionTests
 	public void DisconnectClosesAndALaterConnectWorks()
 	{
 		using StandIn standIn = new StandIn();
-		Listener listener = standIn.Connect();
+		Listener listener = standIn.AgentSession("AG1", "9501", true);
 		Assert.Equal(CilError.CIL_OK, listener.Session.Disconnect(new Arguments()));
 		listener.WaitFor(EventID.eOnConnectionClosed);
 		Assert.Equal(CilError.CIL_OK, listener.Session.Connect(StandIn.ConnectArgs(standIn.Server.Port)));
 		listener.WaitFor(EventID.eOnConnection);
+		// The same agent is taken again.
+		Assert.Equal(CilError.CIL_OK, listener.Session.SetAgent(listener.Agent));
+		listener.WaitFor(EventID.eSetAgentModeEvent);
+		Assert.Equal(CilError.CIL_OK, listener.Agent.Login(new Arguments()));
+		Assert.True(listener.Agent.GetValueString(Enum_CtiOs.CTIOS_UNIQUEOBJECTID, out string uid));
+		Assert.True(listener.Session.GetObjectFromObjectID(uid, out CtiOsObject agent));
+		Assert.Same(listener.Agent, agent);
 	}
 
 	[Fact]
@@ -105,6 +114,14 @@ public class SessionTests
 		Assert.Equal(CilError.CIL_OK, ag.Agent.Logout(new Arguments()));
 		ag.WaitFor(EventID.eAgentStateEvent);
 		Assert.Equal(AgentState.eLogout, ag.Agent.GetAgentState());
+
+		// A login with a remote device puts the device after the instrument.
+		Arguments ras = new Arguments();
+		ras.SetValue(Enum_CtiOs.CTIOS_RASDEVICEID, "R7");
+		ras.SetValue(Enum_CtiOs.CTIOS_CALLMODE, 1);
+		Assert.Equal(CilError.CIL_OK, ag.Agent.Login(ras));
+		Assert.True(ras.GetValueString(Enum_CtiOs.CTIOS_AGENTINSTRUMENT, out string instrument));
+		Assert.Equal("9501;R7", instrument);
 	}
 
 	[Fact]

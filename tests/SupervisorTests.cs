@@ -154,10 +154,14 @@ public class SupervisorTests
 		Listener session = standIn.Connect();
 		Assert.Equal(CilError.CIL_OK, session.Session.LogToServer(Args(Enum_CtiOs.CTIOS_TRACEMASK, 1, Enum_CtiOs.CTIOS_TRACEMESSAGE, "hello")));
 		session.WaitFor(EventID.eLogToServerConf);
-		// From a thread of its own, which has no name.
+		// From a thread of its own, which has no name; an error of this thread's meanwhile leaves it.
 		int last = 0;
-		Thread caller = new Thread(() => { session.Session.LogToServer(Args(Enum_CtiOs.CTIOS_TRACEMASK, 1)); session.Session.GetLastError(out last); });
+		using ManualResetEventSlim reported = new ManualResetEventSlim(), other = new ManualResetEventSlim();
+		Thread caller = new Thread(() => { session.Session.LogToServer(Args(Enum_CtiOs.CTIOS_TRACEMASK, 1)); reported.Set(); other.Wait(); session.Session.GetLastError(out last); });
 		caller.Start();
+		reported.Wait();
+		Assert.Equal(CilError.E_CTIOS_INVALID_ARGUMENT, session.Session.LogToServer(null));
+		other.Set();
 		caller.Join();
 		Assert.Equal((int)CilError.E_CTIOS_MISSING_ARGUMENT, last);
 	}

@@ -428,16 +428,15 @@ namespace Calranex.CtiOs.Cil
                     // RAS might not be on a phone, it can be in any remote device
                     if (args.IsValid(Keywords.Enum_CtiOs.CTIOS_RASDEVICEID))
                     {
-                        // The RAS block runs when the caller supplied a RAS device id, but it uses
-                        // the object's cached RAS device. When that cached value is non-blank, the
-                        // instrument becomes "instrument;device", e.g. "5001" and "R7" give
-                        // "5001;R7".
+                        // The RAS block runs when the caller supplied a RAS device id. When that
+                        // id is non-blank, the instrument becomes "instrument;device", e.g. "5001"
+                        // and "R7" give "5001;R7".
                         string argAgentInstrument;
                         string argRASDevice;
                         string objRASDevice;
                         int argCallMode;
 
-                        GetValueString(Keywords.Enum_CtiOs.CTIOS_RASDEVICEID, out objRASDevice);
+                        args.GetValueString(Keywords.Enum_CtiOs.CTIOS_RASDEVICEID, out objRASDevice);
 
                         if (objRASDevice.Trim().Length > 0)
                         {

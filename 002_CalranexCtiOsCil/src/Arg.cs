@@ -336,11 +336,11 @@ namespace Calranex.CtiOs.Cil
 			try
 			{
 				// Int64.Parse accepts an optional leading sign and surrounding white space, so
-				// "-12" and " 7 " count as numeric here, not just bare digits. Only a
-				// FormatException is turned into false.
+				// "-12" and " 7 " count as numeric here, not just bare digits. A FormatException,
+				// or an OverflowException for digits beyond a long, is turned into false.
 				long k = Int64.Parse(sVal);
 			}
-			catch(System.FormatException fe)
+			catch(System.SystemException fe)
 			{
 				LOG(Arg.WARN, "IsNumeric(" + sVal + ") failed, " + fe.Message);
 				return false;
@@ -562,9 +562,8 @@ namespace Calranex.CtiOs.Cil
 					LOG(Arg.WARN, "GetValueShort, No value set");
 					return false;
 				}
+				nValue = m_shortval;
 			}
-			
-			nValue = m_shortval;
 			return true;
 		}
 		
@@ -698,7 +697,8 @@ namespace Calranex.CtiOs.Cil
 						{
 							m_boolval = Boolean.Parse(m_string);
 						}
-						catch(System.FormatException fe)
+						// A null string gives an ArgumentNullException, other text a FormatException.
+						catch(System.SystemException fe)
 						{
 							LOG(Arg.WARN, "GetValueBool, Cannot convert \"" + m_string + "\", " + fe.Message);
 							return false;
@@ -753,9 +753,8 @@ namespace Calranex.CtiOs.Cil
 					m_string = null;
 					return false;
 				}
+				strValue = m_string;
 			}
-
-			strValue = m_string;
 			return true;
 		}
 
@@ -935,6 +934,9 @@ namespace Calranex.CtiOs.Cil
 		{
 			lock(m_cs)
 			{
+				// An Arg set from itself already holds the value.
+				if(rArg == this)
+					return true;
 				// The Arg is reset before the source is read, so on any failure below it is left
 				// NOTSET or with the source's type but no copied value.
 				INIT_ARG(ArgDataType.ARG_NOTSET, 0);

@@ -149,12 +149,8 @@ namespace Calranex.CtiOs.Cil
                 {
                     m_Arguments = new Arguments();
 
-                    // The return value of the nested unpack is not examined here, and m_Arguments
-                    // was just assigned, so the null check below does not see a failed nested
-                    // unpack.
-                    m_Arguments.Unpack2(rSerialize);
-
-                    if (m_Arguments == null)
+                    // A failed nested unpack fails this one, so no half-read array is returned.
+                    if (m_Arguments.Unpack2(rSerialize) < 0)
                     {
                         LOG(Arg.CRIT, "Unpack2, Failed to unpack embedded arguments array");
 

@@ -403,10 +403,13 @@ namespace Calranex.CtiOs.Cil
          LOG( METHODS, "Clear()" );
 
          // Iterators are dropped before the maps change so no cached enumerator outlives the
-         // entries it walked.
-         ResetIterators();
-         m_ArgMap.Clear();
-         m_ArgMapInt.Clear();
+         // entries it walked; the lock keeps another thread from caching one in between.
+         lock( m_cs )
+         {
+            ResetIterators();
+            m_ArgMap.Clear();
+            m_ArgMapInt.Clear();
+         }
       }
 
       /// <summary>
@@ -961,49 +964,52 @@ namespace Calranex.CtiOs.Cil
       /// <returns> Arg reference to either a found Arg or to the new Arg added. </returns>
       protected internal virtual Arg FindOrAddArg(string sKey)
       {
-         int   iKeyID;
-         int   keyID;
-         if ( null == sKey )
+         lock( m_cs )
          {
-            return null;
-         }
-         sKey = sKey.Trim();
-
-         //
-         // Check to see if we need to use the ints or strings
-         //
-         iKeyID = (int) CtiOs_KeyStringMap.GetKeyID( sKey );
-         // Known keyword names go to the keyword map, so "name" and the keyword number refer to
-         // one entry.
-         if ( iKeyID > 0 )
-         {
-            keyID = iKeyID;
-            if ( m_ArgMapInt.Contains( keyID ) )
+            int   iKeyID;
+            int   keyID;
+            if ( null == sKey )
             {
-               return (Arg) m_ArgMapInt[ keyID ];
+               return null;
+            }
+            sKey = sKey.Trim();
+
+            //
+            // Check to see if we need to use the ints or strings
+            //
+            iKeyID = (int) CtiOs_KeyStringMap.GetKeyID( sKey );
+            // Known keyword names go to the keyword map, so "name" and the keyword number refer to
+            // one entry.
+            if ( iKeyID > 0 )
+            {
+               keyID = iKeyID;
+               if ( m_ArgMapInt.Contains( keyID ) )
+               {
+                  return (Arg) m_ArgMapInt[ keyID ];
+               }
+
+               //
+               // Create new Arg and add it to map
+               //
+               ResetIterators();
+               Arg arNew = new Arg();
+               m_ArgMapInt[ keyID ] = arNew;
+               return arNew;
+            }
+
+            if ( m_ArgMap.Contains( sKey ) )
+            {
+               return (Arg) m_ArgMap[ sKey ];
             }
 
             //
             // Create new Arg and add it to map
             //
             ResetIterators();
-            Arg arNew = new Arg();
-            m_ArgMapInt[ keyID ] = arNew;
-            return arNew;
+            Arg arNew2 = new Arg();
+            m_ArgMap[ sKey ] = arNew2;
+            return arNew2;
          }
-
-         if ( m_ArgMap.Contains( sKey ) )
-         {
-            return (Arg) m_ArgMap[ sKey ];
-         }
-
-         //
-         // Create new Arg and add it to map
-         //
-         ResetIterators();
-         Arg arNew2 = new Arg();
-         m_ArgMap[ sKey ] = arNew2;
-         return arNew2;
       }
 
       /// <summary>
@@ -1014,19 +1020,22 @@ namespace Calranex.CtiOs.Cil
       /// <returns> Arg reference to either a found Arg or to the new Arg added.</returns>
       protected internal virtual Arg FindOrAddArg(Enum_CtiOs eKey)
       {
-         // Looking within ekw key space
-         if ( m_ArgMapInt.Contains( (int) eKey ) )
+         lock( m_cs )
          {
-            return (Arg) m_ArgMapInt[ (int) eKey ];
-         }
+            // Looking within ekw key space
+            if ( m_ArgMapInt.Contains( (int) eKey ) )
+            {
+               return (Arg) m_ArgMapInt[ (int) eKey ];
+            }
 
-         //
-         // Create new Arg and add it to map
-         //
-         ResetIterators();
-         Arg arNew = new Arg();
-         m_ArgMapInt[ (int) eKey ] = arNew;
-         return arNew;
+            //
+            // Create new Arg and add it to map
+            //
+            ResetIterators();
+            Arg arNew = new Arg();
+            m_ArgMapInt[ (int) eKey ] = arNew;
+            return arNew;
+         }
       }
 
       //
@@ -1225,12 +1234,9 @@ namespace Calranex.CtiOs.Cil
             {
                try
                {
-                  // Overwriting an existing key keeps positions unchanged, so cached iterators are
-                  // dropped only when a key is added.
-                  if ( !m_ArgMapInt.Contains( keyID ) )
-                  {
-                     ResetIterators();
-                  }
+                  // Overwriting an existing key keeps positions unchanged but still changes the
+                  // list's version, so cached iterators are dropped on every store.
+                  ResetIterators();
                   // rArg is stored by reference; later changes to it show through this list.
                   m_ArgMapInt[ keyID ] = rArg;
                   retVal = true;
@@ -1245,10 +1251,7 @@ namespace Calranex.CtiOs.Cil
             {
                try
                {
-                  if ( !m_ArgMap.Contains( sKey ) )
-                  {
-                     ResetIterators();
-                  }
+                  ResetIterators();
                   m_ArgMap[ sKey ] = rArg;
                   retVal = true;
                }
@@ -1391,10 +1394,7 @@ namespace Calranex.CtiOs.Cil
             {
                try
                {
-                  if ( !m_ArgMapInt.Contains( nKeyID ) )
-                  {
-                     ResetIterators();
-                  }
+                  ResetIterators();
                   m_ArgMapInt[ nKeyID ] = rArg;
                   retVal = true;
                }

@@ -265,12 +265,14 @@ namespace Calranex.CtiOs.Cil
             LOG(METHOD_AVG, "CloseConnection( " + sendCloseEvent + " )");
 
             // When the watchdog thread itself closes the link, it sets this event first. Skipping
-            // StopWatchdog then keeps that thread from waiting to join itself.
+            // StopWatchdog then keeps that thread from waiting to join itself; the thread is
+            // about to end, so its reference is dropped and a reopen starts a new one.
             if (m_evtCloseFromWatchdog.WaitOne(0, false) == false)
             {
                 LOG(AVG, "CloseConnection, Stopping watchdog");
                 StopWatchdog();
             }
+            else lock (m_critWatchdog) m_threadWatchdog = null;
 
             m_cilConnectionIsOpen = false;
             return base.CloseConnection(sendCloseEvent);
@@ -313,8 +315,8 @@ namespace Calranex.CtiOs.Cil
 			LOG(EVT_AVG, "SendData, <-- INFO MESSAGE");
 			int rc = packet.WriteToPort(this.m_netPort);
 
-			// The requested length is returned, not the write result held in rc.
-			return len;
+			// The requested length is returned, or -1 when the write failed.
+			return rc < 0 ? -1 : len;
 		}
 		#region Accessors for connection
 		/// <summary>
@@ -385,6 +387,7 @@ namespace Calranex.CtiOs.Cil
 
 					m_netPort.Close();
 					m_linkIsOpen   = false;
+					return;
 				}
 
 				m_connectionIsOpen = true;

@@ -130,8 +130,12 @@ namespace Calranex.CtiOs.Cil
                 {
                     LOG(WARN, "ReceiverThread, Exception from GetNextEvent, event thread will exit.");
                     // Clearing the running flag lets a later StartReceiver start a fresh thread.
-                    m_receiverIsRunning = false;
-                    exitLoop = true;
+                    // The lock makes it wait for a StartReceiver that is still setting the flag.
+                    lock(m_critProtect)
+                    {
+                        m_receiverIsRunning = false;
+                        exitLoop = true;
+                    }
                     continue;
                 }
 
@@ -185,9 +189,12 @@ namespace Calranex.CtiOs.Cil
                 else
                 {
                     LOG(WARN, "ReceiverThread, NULL event received, event thread will exit");
-                    // A null event ends the loop without clearing m_receiverIsRunning, so
-                    // StartReceiver will not start another thread afterwards.
-                    exitLoop = true;
+                    // The running flag is cleared, so a later StartReceiver starts a new thread.
+                    lock(m_critProtect)
+                    {
+                        m_receiverIsRunning = false;
+                        exitLoop = true;
+                    }
                 }
 
 			} //end while

@@ -117,9 +117,9 @@ namespace Calranex.CtiOs.Cil
                 // The "Monitored" prefix is used only when the key is present and true. A missing
                 // key and a false value print the same way.
                 if( keyFound && !(isMonitored == false) )
-                    LOGBYID(iLogMask, sMethod + ", Monitored(" + CtiOs_EnumStrings.EventIDToString(eEventID) + ") : " + rArgs);
+                    LOGBYID(iTraceMaskEventArgs, sMethod + ", Monitored(" + CtiOs_EnumStrings.EventIDToString(eEventID) + ") : " + rArgs);
                 else
-                    LOGBYID(iLogMask, sMethod + "(" + CtiOs_EnumStrings.EventIDToString(eEventID) + ") : " + rArgs);
+                    LOGBYID(iTraceMaskEventArgs, sMethod + "(" + CtiOs_EnumStrings.EventIDToString(eEventID) + ") : " + rArgs);
             }
             else if( (int)(iLogMask & iTraceMaskEventName) > 0 ) // only log if the mask properly altered.
             {
@@ -129,9 +129,9 @@ namespace Calranex.CtiOs.Cil
                 } // if( Arguments )
 
                 if( keyFound && !(isMonitored == false) )
-                    LOGBYID(iLogMask, sMethod + ", Monitored("+CtiOs_EnumStrings.EventIDToString(eEventID) + ")");
+                    LOGBYID(iTraceMaskEventName, sMethod + ", Monitored("+CtiOs_EnumStrings.EventIDToString(eEventID) + ")");
                 else
-                    LOGBYID(iLogMask, sMethod + "(" +CtiOs_EnumStrings.EventIDToString(eEventID) + ")");
+                    LOGBYID(iTraceMaskEventName, sMethod + "(" +CtiOs_EnumStrings.EventIDToString(eEventID) + ")");
             }
 
             // Always returns -1 whatever was logged.
@@ -1211,9 +1211,10 @@ namespace Calranex.CtiOs.Cil
             // written as return ReportError(x).
             if( (int)CilError.CIL_OK != iError )
             {
-                Arguments arErrors = new Arguments( );
-                if( arErrors == null ) // Shouldn't happen unless you have no memory.
-                    LOGBYID( TraceLevel.CRIT, "ReportError, Failed to allocate memory for thread error code" );
+                // The calling thread's entry goes into the existing table, so other threads keep theirs.
+                GetValueArray( Enum_CtiOs.CTIOS_LASTERROR, out Arguments arErrors );
+                if( arErrors == null ) // Shouldn't happen: the constructor creates the table.
+                    LOGBYID( TraceLevel.CRIT, "ReportError, Failed to get array of thread error codes" );
                 else
                 {
                     string index = System.Threading.Thread.CurrentThread.Name;
@@ -1238,9 +1239,10 @@ namespace Calranex.CtiOs.Cil
             // CIL_OK is skipped here too, and the enum value is returned unchanged.
             if( CilError.CIL_OK != eError )
             {
-                Arguments arErrors = new Arguments( );
-                if( arErrors == null ) // Shouldn't happen unless you have no memory.
-                    LOGBYID( TraceLevel.CRIT, "ReportError, Failed to allocate memory for thread error code" );
+                // The calling thread's entry goes into the existing table, so other threads keep theirs.
+                GetValueArray( Enum_CtiOs.CTIOS_LASTERROR, out Arguments arErrors );
+                if( arErrors == null ) // Shouldn't happen: the constructor creates the table.
+                    LOGBYID( TraceLevel.CRIT, "ReportError, Failed to get array of thread error codes" );
                 else
                 {
                     string index = System.Threading.Thread.CurrentThread.Name;

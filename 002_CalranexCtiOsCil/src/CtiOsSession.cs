@@ -291,8 +291,7 @@ namespace Calranex.CtiOs.Cil
 				}
 
 				// The state moves to connecting under the lock, so a second Connect is rejected.
-				// Every early return below resets it to disconnected, except the ReportError paths
-				// after OpenConnection.
+				// Every early return below resets it to disconnected.
 				m_iSessionState = eSessConnecting;
 
 				m_bEventsEnabled = true;
@@ -433,6 +432,8 @@ namespace Calranex.CtiOs.Cil
                 
 				// OpenConnection results -1 and 1 count as success. 0 means a connection is
 				// already open, and any other value is passed back as a CilError code.
+				if((-1 != i_ret) && (1 != i_ret))
+					m_iSessionState = eSessDisconnected;
 				if((-1 != i_ret) && (0 != i_ret) && (1 != i_ret))
 					return ReportError((CilError)i_ret);
 
@@ -626,7 +627,7 @@ namespace Calranex.CtiOs.Cil
 
 						int i_RequestID = bOnOff ? eMonRequestedStats : eMonRequestedCancel;
 							
-						MakeRequest(i_RequestID, i_ArgsToSend);
+						return MakeRequest(i_RequestID, i_ArgsToSend);
 					}
 					else
 					{
@@ -974,6 +975,7 @@ namespace Calranex.CtiOs.Cil
 						i_ObjWait.WaitOnMultipleEvents(300);
 						ResetAgent();
 					}
+					DestroyWaitObject(i_ObjWait);
 		
 					// The receiver is restarted before Connect, because Connect opens the socket
 					// that it owns.
@@ -2360,7 +2362,7 @@ namespace Calranex.CtiOs.Cil
             
 			// (enum Agent::IsStatus)
 			
-			if(isStatus == (int)Agent.IsStatus.eLogin)
+			if(isStatus != (int)Agent.IsStatus.eLogin)
 				return false;
 
 			return true;

@@ -44,6 +44,7 @@ namespace Calranex.CtiOs.Cil
             m_critGate = new String(("m_critGate_" + this.GetHashCode()).ToCharArray());
             m_critSend = new String(("m_critSend_" + this.GetHashCode()).ToCharArray());
             m_critRecv = new String(("m_critRecv_" + this.GetHashCode()).ToCharArray());
+            m_critOpen = new String(("m_critOpen_" + this.GetHashCode()).ToCharArray());
             m_host = "";
             m_port = 0;
             m_tcpClient = null;
@@ -107,8 +108,9 @@ namespace Calranex.CtiOs.Cil
                     // more robust, we do the connection on another thread, join on that,
                     // and block with a timeout. 
                     Thread t = new Thread(new ThreadStart(this.DoOpen));
-                    // After a timeout this thread keeps running, and DoOpen can still assign
-                    // m_tcpClient later.
+                    // After a timeout this thread keeps running, but DoOpen keeps its client only
+                    // while it is still the attempt that Open waits for.
+                    m_openThread = t;
                     t.Start();
                     // Wait timeout milliseconds.
                     if(t.Join(timeout))
@@ -123,10 +125,15 @@ namespace Calranex.CtiOs.Cil
                     else
                     {
                         // Timed out, if Thread were a killable type object, we would
-                        // kill it here.
-                        this.LOG(INFOMSG, "Open, Socket connect timed out");
-                        m_isConnected = false;
-                        return false;
+                        // kill it here. A connect that ends after this is closed by DoOpen; one
+                        // that ended just now is kept.
+                        lock (m_critOpen) m_openThread = null;
+                        if (!m_openSucceeded)
+                        {
+                            this.LOG(INFOMSG, "Open, Socket connect timed out");
+                            m_isConnected = false;
+                            return false;
+                        }
                     }
                 }
                 catch (Exception e)
@@ -183,18 +190,29 @@ namespace Calranex.CtiOs.Cil
         /// </summary>
         protected void DoOpen()
         {
+            TcpClient client;
             try
             {
                 // This constructor resolves the name and connects synchronously. That blocking is
                 // why it runs on its own thread.
-                this.m_tcpClient = new TcpClient(this.m_host, this.m_port);
+                client = new TcpClient(this.m_host, this.m_port);
             }
             catch (Exception e)
             {
                 LOG(INFOMSG, "Open(" + m_host + ", " + m_port + "), Caught Exception: /n" + e.ToString());
                 return;
             }
-            m_openSucceeded = true;
+            lock (m_critOpen)
+            {
+                // An attempt that Open gave up on closes its client instead of handing it back.
+                if (m_openThread != Thread.CurrentThread)
+                {
+                    client.Close();
+                    return;
+                }
+                this.m_tcpClient = client;
+                m_openSucceeded = true;
+            }
         }
 
         ///<summary>
@@ -217,7 +235,7 @@ namespace Calranex.CtiOs.Cil
                 try
                 {
                     LOG(LOW, "Close, Closing socket...");
-                    m_stream.Close();
+                    if (m_stream != null) m_stream.Close();
                     m_stream = null;
 
                     m_tcpClient.Close();
@@ -393,8 +411,7 @@ namespace Calranex.CtiOs.Cil
                     {
                         Type innerExceptionType = innerException.GetType();
                         
-                        // The socket error codes only choose the trace level. Both branches fall
-                        // through to return bytesRead.
+                        // The socket error codes only choose the trace level.
                         if (innerExceptionType.IsInstanceOfType(new SocketException()))
                         {
                             SocketException socketException = (SocketException)e.InnerException;
@@ -406,6 +423,9 @@ namespace Calranex.CtiOs.Cil
                                 LOG(INFOMSG, "ReceiveData, Caught Exception: " + e.ToString());
                         }
                     }
+                    // A failed read leaves the port closed and reports -1, as below.
+                    this.Close();
+                    bytesRead = -1;
                 }
                 catch (Exception e)
                 {
@@ -451,12 +471,15 @@ namespace Calranex.CtiOs.Cil
         protected string m_critGate;
         protected string m_critSend;
         protected string m_critRecv;
+        protected string m_critOpen;
 
         /// <summary>
         /// Written only by DoOpen and reset by Open. It is the only result that the connect thread
         /// hands back.
         /// </summary>
         private bool m_openSucceeded;
+        /// <summary>The connect thread that Open waits for; null once Open stops waiting.</summary>
+        private Thread m_openThread;
 
         #endregion
     } // end NetPort

@@ -78,10 +78,12 @@ namespace Calranex.CtiOs.Cil
                 m_log.Trace(iMask,  "ObjectManager(" + GetHashCode() + ")." + sMsg); }
         }//LOG
         /// <summary>
-        /// Only the agent, call, skill-group and device collections are cleared here. The
-        /// wait-object collection and m_collAllObjects are not touched.
+        /// Only the agent, call, skill-group and device collections are cleared here, and their IDs
+        /// leave m_collAllObjects. The wait-object collection and its IDs are not touched.
         /// </summary>
         public virtual void CleanCollections() {
+            for (int i = m_collAllObjects.NumElements(); i >= 1; i--)
+                if (m_collAllObjects.GetElementKey(i, out string sKey) && m_collAllObjects.GetValueArray(sKey, out Arguments rColl) && rColl != m_collWaitObj) m_collAllObjects.RemoveItem(sKey);
             if (m_collAgents   != null && m_collAgents.NumElements() > 0)   {LOG(TraceLevel.LOW,    "CleanCollections, Clearing Agent collection except for current Agent..."); m_collAgents.Clear();      }
             if (m_collCalls    != null && m_collCalls.NumElements() > 0)    {LOG(TraceLevel.LOW,    "CleanCollections, Clearing Call collection..."); m_collCalls.Clear();     }
             if (m_collSkillGrps!= null && m_collSkillGrps.NumElements() > 0){LOG(TraceLevel.LOW,    "CleanCollections, Clearing SkillGroup collection..."); m_collSkillGrps.Clear();    }
@@ -287,8 +289,7 @@ namespace Calranex.CtiOs.Cil
                         m_collAllObjects.RemoveItem(sOldUniqueObjectID);
                         string sNewUniqueObjectID=sOldUniqueObjectID;
                         if (rObjectParam.IsValid(Enum_CtiOs.eUniqueObjectID) && rObj != null) {
-                            // This cast assumes the tracked object is an Agent.
-                            if (rObjectParam.GetValueString(Enum_CtiOs.eUniqueObjectID, out sNewUniqueObjectID)) ((Agent)rObj).SetValue(Enum_CtiOs.eUniqueObjectID, sNewUniqueObjectID);
+                            if (rObjectParam.GetValueString(Enum_CtiOs.eUniqueObjectID, out sNewUniqueObjectID)) rObj.SetValue(Enum_CtiOs.eUniqueObjectID, sNewUniqueObjectID);
                         }
                         ObjCollection.SetValue(sNewUniqueObjectID, rArg);
                         m_collAllObjects.SetValue(sNewUniqueObjectID, ObjCollection);
@@ -558,12 +559,9 @@ namespace Calranex.CtiOs.Cil
             if (m_Session == null) return;
             switch (iEventID){
                 case (int)EventID.eCallEndEvent             : {
-                        // With no current call, the ending call is not destroyed here either.
-                        Call rCall = m_Session.GetCurrentCall(); if (rCall == null) return;
-                        // The current call is cleared only when it is the call that ended and is
-                        // also the last call tracked.
-                        if (rObject.Equals(rCall) && m_collCalls.NumElements() == 1) m_Session.SetCurrentCall(null);
-                        // The element count checked just above is taken before this destroy.
+                        // The current call is cleared when it is the call that ended.
+                        Call rCall = m_Session.GetCurrentCall();
+                        if (rObject.Equals(rCall)) m_Session.SetCurrentCall(null);
                         DestroyObject(rObject);
                         //Synthesized calls are OK to be set.
                         int iCreatedBySysGenerated;

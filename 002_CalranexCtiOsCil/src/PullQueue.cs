@@ -113,6 +113,8 @@ namespace Calranex.CtiOs.Cil
 					 m_getNextIsPending = false;
 					 return null;
 				}
+				// A completion left from an earlier read must not end the next WakeReader wait.
+				m_eventGetNextIsCompleted.Reset();
 				m_getNextIsPending = true;
 			}
 
@@ -127,8 +129,8 @@ namespace Calranex.CtiOs.Cil
 			// serialize to verify abort & read q
 			lock (m_pullQueueCS) {
 				m_getNextIsPending = false;
-				// wakened by abort?
-				if (abort)
+				// wakened by abort? The event is read again, as WakeReader sets it during the wait.
+				if (m_eventAbortRead.WaitOne(0, false))
 				{
 					// signal we're done
 					m_eventAbortRead.Reset();

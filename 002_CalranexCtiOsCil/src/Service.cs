@@ -832,8 +832,8 @@ namespace Calranex.CtiOs.Cil
 					throw new CtiOsException("Object is about to be destroyed.",SVCERR_DESTROYING,-1);
 
 				bool gotMsg = false;
-				// Messages without arguments, such as the empty message posted for destruction,
-				// are skipped, and the loop waits again.
+				// Messages without arguments are skipped, and the loop waits again; the empty
+				// message posted for destruction throws instead.
 				while (gotMsg == false)
 				{
 					ServiceMessage msg = null;
@@ -863,7 +863,11 @@ namespace Calranex.CtiOs.Cil
 						args = msg.GetArgPtr();
 
 						if (args == null)
+						{
 							LOG(WARN, "GetNextEvent, Pulled null arguments off of queue");
+							if (m_eventReceiveQDestroy.WaitOne(0,false))
+								throw new CtiOsException("Object is about to be destroyed.",SVCERR_DESTROYING,-1);
+						}
 						else
 						{
 							gotMsg = true;

@@ -37,7 +37,8 @@ namespace Calranex.CtiOs.Cil
 		#region public ServiceMessage()
 		/// <summary>
 		/// An empty message has no Arguments. The receive side uses it to unblock a reader, and
-		/// GetNextEvent skips it; on the transmit side it means close.
+		/// GetNextEvent throws on it while the queue is being destroyed; on the transmit side it
+		/// means close.
 		/// </summary>
 		public ServiceMessage()
 		{
