@@ -1220,7 +1220,6 @@ namespace Calranex.CtiOs.Cil
                     string index = System.Threading.Thread.CurrentThread.Name;
                     if (index == null || "".Equals(index)) index = System.Threading.Thread.CurrentThread.GetHashCode().ToString();
                     arErrors.SetValue( index, iError );
-                    InitProperty( Enum_CtiOs.CTIOS_LASTERROR, arErrors );				
                     LOGBYID( TraceLevel.INFO, "ReportError, Code: " + iError + ", Msg: " + iError );
                     arErrors = null;
                 }                
@@ -1248,7 +1247,6 @@ namespace Calranex.CtiOs.Cil
                     string index = System.Threading.Thread.CurrentThread.Name;
                     if (index == null || "".Equals(index)) index = System.Threading.Thread.CurrentThread.GetHashCode().ToString();
                     arErrors.SetValue( index, (int)eError );
-                    InitProperty( Enum_CtiOs.CTIOS_LASTERROR, arErrors );				
                     LOGBYID( TraceLevel.INFO, "ReportError, Code: " + (int)eError + ", Msg: " + eError );
                     arErrors = null;
                 }
