@@ -21,63 +21,8 @@ namespace MultiplyCtiosSessionTest
         public delegate void EventHandler(Object sender, EventPublisherEventArgs eventArgs);
 
         // Событие, ля которого можно назначать обработчики подключения/отключения
-        private EventHandler _OnSessionConnection;
-        private EventHandler _OnSessionConnectionFailure;
-        public event EventHandler OnSessionConnection
-        {
-            // The add loop is lock-free. It combines the handler into the list it read and stores
-            // the result only if the field still holds that list. If another thread changed the
-            // field first, the loop retries with the newer list, so no handler is lost.
-            add
-            {
-                EventHandler handler = _OnSessionConnection;
-                EventHandler newEvent;
-                do
-                {
-                    newEvent = handler;
-                    EventHandler newEventHandler = (EventHandler)Delegate.Combine(newEvent, value);
-                    handler = Interlocked.CompareExchange(ref _OnSessionConnection, newEventHandler, newEvent);
-                } while (handler != newEvent);
-            }
-            // The remove loop works the same way, so a concurrent add or remove is never
-            // overwritten.
-            remove
-            {
-                EventHandler handler = _OnSessionConnection;
-                EventHandler newEvent;
-                do
-                {
-                    newEvent = handler;
-                    EventHandler newEventHandler = (EventHandler)Delegate.Remove(newEvent, value);
-                    handler = Interlocked.CompareExchange(ref _OnSessionConnection, newEventHandler, newEvent);
-                } while (handler != newEvent);
-            }
-        }
-        public event EventHandler OnSessionConnectionFailure
-        {
-            add
-            {
-                EventHandler handler = _OnSessionConnectionFailure;
-                EventHandler newEvent;
-                do
-                {
-                    newEvent = handler;
-                    EventHandler newEventHandler = (EventHandler)Delegate.Combine(newEvent, value);
-                    handler = Interlocked.CompareExchange(ref _OnSessionConnectionFailure, newEventHandler, newEvent);
-                } while (handler != newEvent);
-            }
-            remove
-            {
-                EventHandler handler = _OnSessionConnectionFailure;
-                EventHandler newEvent;
-                do
-                {
-                    newEvent = handler;
-                    EventHandler newEventHandler = (EventHandler)Delegate.Remove(newEvent, value);
-                    handler = Interlocked.CompareExchange(ref _OnSessionConnectionFailure, newEventHandler, newEvent);
-                } while (handler != newEvent);
-            }
-        }
+        public event EventHandler OnSessionConnection;
+        public event EventHandler OnSessionConnectionFailure;
 
         // Текстовые ID для отладки
         public string Id = "-1";
@@ -209,8 +154,7 @@ namespace MultiplyCtiosSessionTest
                 waitObjArg.SetValue(string.Format("Event{0}", i + 1), (int)eventIds[i]);
             }
 
-            var waitObj = this.ConnectorSession.CreateWaitObject(waitObjArg);
-            return waitObj;
+            return this.ConnectorSession.CreateWaitObject(waitObjArg);
         }
 
         private WaitObject CreateWaitEventsObject(EventID eventId)
@@ -238,8 +182,8 @@ namespace MultiplyCtiosSessionTest
                 // wait with success.
                 case EventID.eOnConnection:
                     Console.WriteLine(@"Session connected. Login={0}", login);
-                    if (_OnSessionConnection != null)
-                        _OnSessionConnection(sender, eventArgs);
+                    if (OnSessionConnection != null)
+                        OnSessionConnection(sender, eventArgs);
                     break;
 
                 case EventID.eCallBeginEvent:
@@ -249,8 +193,8 @@ namespace MultiplyCtiosSessionTest
                 // This event is passed to the failure handlers. ConnectSession treats it as a
                 // failed connect unless its error code is server-unreachable.
                 case EventID.eOnConnectionFailure:
-                    if (_OnSessionConnectionFailure != null)
-                        _OnSessionConnectionFailure(sender, eventArgs);
+                    if (OnSessionConnectionFailure != null)
+                        OnSessionConnectionFailure(sender, eventArgs);
                     break;
 
                 // The agent logs in again on every local connection state change, using the same
