@@ -44,11 +44,11 @@ namespace MultiplyCtiosSessionTest
         {
             var ctiosHost = host;
             var ctiosHostOut = host;
-            var ctiortpPort = port;
-            var ctiortpPortOut = port;
+            var ctiosPort = port;
+            var ctiosPortOut = port;
             // The heartbeat is empty, so TryParse fails and no heartbeat interval is passed to the
             // session.
-            var ctiortpHeartBeat = String.Empty;
+            var ctiosHeartBeat = String.Empty;
             Arguments args = new Arguments();
             if (!String.IsNullOrEmpty(ctiosHost))
                 args.SetValue(Enum_CtiOs.CTIOS_CTIOSHOST_A, ctiosHost);
@@ -57,13 +57,13 @@ namespace MultiplyCtiosSessionTest
 
             // If the port text is not an integer, the port argument is left out.
             int portNumber;
-            if (Int32.TryParse(ctiortpPort, out portNumber))
+            if (Int32.TryParse(ctiosPort, out portNumber))
                 args.SetValue(Enum_CtiOs.CTIOS_CTIOSPORT_A, portNumber);
-            if (Int32.TryParse(ctiortpPortOut, out portNumber))
+            if (Int32.TryParse(ctiosPortOut, out portNumber))
                 args.SetValue(Enum_CtiOs.CTIOS_CTIOSPORT_B, portNumber);
 
             int heartbeatInterval;
-            if (Int32.TryParse(ctiortpHeartBeat, out heartbeatInterval))
+            if (Int32.TryParse(ctiosHeartBeat, out heartbeatInterval))
                 args.SetValue(Enum_CtiOs.CTIOS_HEARTBEAT, heartbeatInterval);
 
             // Устанавливаем значения изначально как неудачные
