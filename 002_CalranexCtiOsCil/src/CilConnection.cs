@@ -518,7 +518,7 @@ namespace Calranex.CtiOs.Cil
 											currentTimeMs + "), NumMissed(" + numMissedHeartbeats + "), Interval(" + m_interval + ") )");
 
 										if (null != m_eventReceiver)
-											m_eventReceiver.OnMissedHeartbeat( (uint)currentTimeMs, (int)numMissedHeartbeats, (int)m_interval);
+											m_eventReceiver.OnMissedHeartbeat( (uint)currentTimeMs, numMissedHeartbeats, m_interval);
 									}
 									// A full interval is waited before checking whether the
 									// request was answered.
@@ -587,7 +587,7 @@ namespace Calranex.CtiOs.Cil
 						if (packet.GetAckValue() > 0)
 						{
 							// userData[0] is the protocol version the server reports back.
-							LOG(EVT_AVG, "ReadPacket, --> Rcv OPEN LINK RESPONSE - ACK, version " + (int)userData[0]);
+							LOG(EVT_AVG, "ReadPacket, --> Rcv OPEN LINK RESPONSE - ACK, version " + userData[0]);
 
 							LOG(LOW, "ReadPacket, Calling OnLinkEstablished");
 							lock(m_critDataLock)
@@ -599,7 +599,7 @@ namespace Calranex.CtiOs.Cil
 						}
 						else
 						{
-							LOG(EVT_HI, "ReadPacket, --> Rcv OPEN LINK RESPONSE - NAK, version " + (int)userData[0]);
+							LOG(EVT_HI, "ReadPacket, --> Rcv OPEN LINK RESPONSE - NAK, version " + userData[0]);
 							
 							LOG(LOW, "ReadPacket, Calling OnLinkRejected( " + eProtocolMismatch + " (eProtocolMismatch) )");
 							lock(this.m_critDataLock)
@@ -724,7 +724,7 @@ namespace Calranex.CtiOs.Cil
 
             // Differences above Int32.MaxValue ms (about 24.8 days) are clamped rather than
             // wrapped to a negative value.
-            if (dif > 2147483647)
+            if (dif > int.MaxValue)
             {
                 LOG(WARN, "ElapsedTime will not fit into Int32. Returning MAX_INT32");
                 return int.MaxValue;

@@ -78,20 +78,20 @@ namespace Calranex.CtiOs.Cil
             m_msgLen = len + m_msgFrameSize;
             
             //Test if message length is greater than maximum permitted size
-            if ((len < 0) || (m_msgLen > (int)0xFFFF))
+            if ((len < 0) || (m_msgLen > 0xFFFF))
             {
-                LOG(1, "BuildFromUserData, Maximum packet size of " + (int)0xFFFF + " exceeded with User Data + Header");
+                LOG(CRIT, "BuildFromUserData, Maximum packet size of " + 0xFFFF + " exceeded with User Data + Header");
                 return false;
             }
             //Check for Consistency of given length and Buffer Size.
             else if ((byteBuf == null && len > 0) || (byteBuf != null && byteBuf.Length < len)) 
             {
-                LOG(1, "BuildFromUserData, Specified length is greater than actual buffer length");
+                LOG(CRIT, "BuildFromUserData, Specified length is greater than actual buffer length");
                 return false;
             }
-            else if (sequenceNum < 0 || sequenceNum > (int)0xFFFF)
+            else if (sequenceNum < 0 || sequenceNum > 0xFFFF)
             {
-                LOG(1, "BuildFromUserData, Invalid sequence number");
+                LOG(CRIT, "BuildFromUserData, Invalid sequence number");
                 return false;
             }
 
@@ -124,7 +124,7 @@ namespace Calranex.CtiOs.Cil
                 // The ack flag lives in bit 7 of the control byte; setting the bit and then
                 // toggling it off when isAck is false clears it even if the caller's code already
                 // had bit 7 set.
-                System.Byte byteControl = (System.Byte)byteControlCode;
+                System.Byte byteControl = byteControlCode;
 
 				// add isAck to bit 7
                 byteControl |= 0x80;
@@ -156,7 +156,7 @@ namespace Calranex.CtiOs.Cil
             }
             catch (System.IO.IOException e)
             {
-                LOG(1, "BuildFromUserData, Caught Exception: " + e.ToString());
+                LOG(CRIT, "BuildFromUserData, Caught Exception: " + e.ToString());
                 return false;
             }
             return true;
@@ -193,7 +193,7 @@ namespace Calranex.CtiOs.Cil
             try
             {
                 // Get the Total byte Count (User Data & Header and End Of Transmission)
-                m_msgLen = ((int)IPAddress.NetworkToHostOrder((Int16)(stream.ReadInt16()))) & (int)0x0000FFFF;
+                m_msgLen = IPAddress.NetworkToHostOrder(stream.ReadInt16()) & 0x0000FFFF;
                 // Checked before indexing m_msgBuf[m_msgLen - 1] so the end-of-transmission lookup
                 // stays inside the buffer.
                 if (m_msgLen > byteBuf.Length)
@@ -215,15 +215,15 @@ namespace Calranex.CtiOs.Cil
                 }
 
                 // Get Sequence Number
-                m_sequenceNum = ((int)IPAddress.NetworkToHostOrder((Int16)(stream.ReadInt16()))) & (int)0x0000FFFF;
+                m_sequenceNum = IPAddress.NetworkToHostOrder(stream.ReadInt16()) & 0x0000FFFF;
                 LOG(LOGIC, "Attach, Sequence# = " + m_sequenceNum);
 
                 // Get the Number Of Packets in The Message
-                m_numPieces = ((int)stream.ReadByte()) & (int)0x000000FF;
+                m_numPieces = stream.ReadByte() & 0x000000FF;
                 LOG(LOGIC, "Attach, # Packets in Msg = " + m_numPieces);
 
                 // Get the Piece Number
-                m_piece = ((int)(stream.ReadByte())) & (int)0x000000FF;
+                m_piece = stream.ReadByte() & 0x000000FF;
                 LOG(LOGIC, "Attach, Packet # = " + m_piece);
 
                 if (m_piece > m_numPieces)
@@ -233,7 +233,7 @@ namespace Calranex.CtiOs.Cil
                     return false;
                 }
 
-                Byte byteControl = (Byte)stream.ReadByte();
+                Byte byteControl = stream.ReadByte();
 
                 // Only the low 6 bits carry the code; bit 7 is the ack flag, and bit 6 is dropped.
                 m_controlCode = byteControl & 0x3F;
@@ -243,11 +243,11 @@ namespace Calranex.CtiOs.Cil
                 LOG(LOGIC, "Attach, Ack = " + m_isAckValue);
 
                 // Get the Payload Start
-                m_userDataStart = ((int)IPAddress.NetworkToHostOrder((Int16)(stream.ReadInt16()))) & (int)0x0000FFFF;
+                m_userDataStart = IPAddress.NetworkToHostOrder(stream.ReadInt16()) & 0x0000FFFF;
                 LOG(LOGIC, "Attach, User Data Start = " + m_userDataStart);
 
                 // Get the Payload Length
-                m_userDataLen = ((int)IPAddress.NetworkToHostOrder((Int16)(stream.ReadInt16()))) & (int)0x0000FFFF;
+                m_userDataLen = IPAddress.NetworkToHostOrder(stream.ReadInt16()) & 0x0000FFFF;
                 LOG(LOGIC, "Attach, User Data Length = " + m_userDataLen);
 
                 // Verify the Payload size is valid - comport to Java out of bounds exception
@@ -442,7 +442,7 @@ namespace Calranex.CtiOs.Cil
             
             if (!retVal)
             {
-                LOG(WARN | int.MinValue, "ReadFromPort, Failed to attach buffer, deleting buffer");
+                LOG(CONNECTIONWARN, "ReadFromPort, Failed to attach buffer, deleting buffer");
                 ResetMemberVariables();
             }
             

@@ -194,7 +194,7 @@ namespace Calranex.CtiOs.Cil
 				{
 					// m_connectionEvent could be unset if the client doesn't 
 					// have the event receiver connected
-					LOG( unchecked( (int)0x80000000 ) | CRIT, "SetEventReceiver, Calling OnLinkEstablished event callback" );
+					LOG( int.MinValue | CRIT, "SetEventReceiver, Calling OnLinkEstablished event callback" );
 					// The receiver can be null here when UnsubscribeEventReceiver has already
 					// cleared it.
 					if (m_connectionEvent != null)

@@ -415,9 +415,9 @@ namespace Calranex.CtiOs.Cil
                         if (innerExceptionType.IsInstanceOfType(new SocketException()))
                         {
                             SocketException socketException = (SocketException)e.InnerException;
-                            if(socketException.ErrorCode == 0x2714)
+                            if(socketException.ErrorCode == (int)SocketError.Interrupted)
                                 LOG(AVG, "ReceiveData, Interrupted by closing connection");
-                            else if(socketException.ErrorCode == 0x2746)
+                            else if(socketException.ErrorCode == (int)SocketError.ConnectionReset)
                                 LOG(INFOMSG, "Connection was reset at far end");
                             else
                                 LOG(INFOMSG, "ReceiveData, Caught Exception: " + e.ToString());

@@ -358,7 +358,7 @@ namespace Calranex.CtiOs.Cil
 			for (int index = 0; index < count; index++)
 			{
 				// Bytes are printed in hex without padding, so 0x05 shows as [0x5].
-				buffer.Append(" [0x" + System.Convert.ToString((byte)m_msgBuf[index],16) + "]");
+				buffer.Append(" [0x" + System.Convert.ToString(m_msgBuf[index],16) + "]");
 			}
 			buffer.Append("\r\n");
 

@@ -120,7 +120,7 @@ namespace Calranex.CtiOs.Cil
 
 			// no serialization while waiting
 
-			m_notEmptyEvent.WaitOne(-1, false);
+			m_notEmptyEvent.WaitOne(Timeout.Infinite, false);
 
 			// signal that wait completed
 
@@ -185,7 +185,7 @@ namespace Calranex.CtiOs.Cil
 					// wake up reader
 					m_notEmptyEvent.Set();
 				    // wait until reader done
-					m_eventGetNextIsCompleted.WaitOne(-1, false);
+					m_eventGetNextIsCompleted.WaitOne(Timeout.Infinite, false);
 					// signal we're done
 					m_eventGetNextIsCompleted.Reset();
 				}

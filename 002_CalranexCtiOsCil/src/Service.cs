@@ -499,7 +499,7 @@ namespace Calranex.CtiOs.Cil
 			LOG(CRIT, "OpenConnection, Failed to start transmit queue thread");
 			OnLinkClosed();
 
-			return -105;
+			return (int)CilError.E_CTIOS_UNEXPECTED;
 		}
 		#endregion
 
@@ -512,7 +512,7 @@ namespace Calranex.CtiOs.Cil
 			if (m_connection == null)
 			{
 				LOG(WARN, "CloseConnection, CilConnection pointer is NULL, returning");
-				return -301;
+				return (int)CilError.E_CTIOS_SESSION_NOT_CONNECTED;
 			}
 			else
 				return SendMessage((int)EventID.eCloseConnection, new Arguments());
@@ -527,7 +527,7 @@ namespace Calranex.CtiOs.Cil
 			if (requestArgs == null)
 			{
 				LOG(WARN, "SendMessage, ERROR: requestArgs is null.");
-				return -103;
+				return (int)CilError.E_CTIOS_INVALID_ARGUMENT;
 			}
 			
 			LOG(EVT_AVG, "SendMessage( RequestID(" + requestID + "), NumArgs(" +
@@ -539,7 +539,7 @@ namespace Calranex.CtiOs.Cil
 				(m_connection == null))
 			{
 				LOG(CRIT, "SendMessage, Link not established, cannot send message.");
-				return -902;
+				return (int)CilError.E_CTIOS_SERVICE_SEND_MESSAGE_FAILED;
 			}
 
 			// The request id travels inside the arguments; ProcessSendMessage reads it back from
@@ -623,7 +623,7 @@ namespace Calranex.CtiOs.Cil
 
 				//Serialize the message data for the wire
 				Serialize s = new Serialize(4000);
-				int totalMessageSize = ArgPackager.Pack2(s,args);
+				ArgPackager.Pack2(s,args);
 				byte[] outGoingMessage = s.GetBytes();
 				int outGoingMessageLength = s.GetLength();
 
@@ -651,7 +651,7 @@ namespace Calranex.CtiOs.Cil
 							{
 								errorArgs.SetValue(Enum_CtiOs.CTIOS_EVENTID,(int)EventID.eCTIOSFailureEvent);
 								errorArgs.SetValue(Enum_CtiOs.CTIOS_EVENTERRORDESCRIPTION,errString);
-								errorArgs.SetValue(Enum_CtiOs.CTIOS_ERRORCODE,-902);
+								errorArgs.SetValue(Enum_CtiOs.CTIOS_ERRORCODE,(int)CilError.E_CTIOS_SERVICE_SEND_MESSAGE_FAILED);
 								LOG(CRIT, "ProcessSendMessage, Queueing CTIOSFailureEvent");
 
 								//Post the event to the receive queue
@@ -688,7 +688,7 @@ namespace Calranex.CtiOs.Cil
 							{
 								errorArgs.SetValue(Enum_CtiOs.CTIOS_EVENTID,(int)EventID.eCTIOSFailureEvent);
 								errorArgs.SetValue(Enum_CtiOs.CTIOS_EVENTERRORDESCRIPTION,errString);
-								errorArgs.SetValue(Enum_CtiOs.CTIOS_ERRORCODE,-902);
+								errorArgs.SetValue(Enum_CtiOs.CTIOS_ERRORCODE,(int)CilError.E_CTIOS_SERVICE_SEND_MESSAGE_FAILED);
 								LOG(CRIT, "ProcessSendMessage, Queueing CTIOSFailureEvent");
 
 								//Post the event to the receive queue
@@ -719,7 +719,7 @@ namespace Calranex.CtiOs.Cil
 				{
 					LOG(WARN, "PostTransmitQMessage, Queue is being destroyed, returning");
 					m_eventTransmitQDestroy.Reset();
-					return -301;
+					return (int)CilError.E_CTIOS_SESSION_NOT_CONNECTED;
 				}
 
 				//
@@ -735,7 +735,7 @@ namespace Calranex.CtiOs.Cil
 					m_transmitQ.FlushQ();
 					// An infinite wait: it returns only when ProcessSendMessage handles a close
 					// and sets the empty event; if no close is handled, this never returns.
-					m_eventTransmitQEmpty.WaitOne(-1,false);
+					m_eventTransmitQEmpty.WaitOne(Timeout.Infinite,false);
 
 					//
 					// Now wait for the transmit Queue thread to exit
@@ -807,7 +807,7 @@ namespace Calranex.CtiOs.Cil
 
 				LOG(LOW, "PostReceiveQMessage, Posting message to queue");
 				int status=m_receiveQ.Post(s);
-				if (status!=0)
+				if (status!=PullQueue.PULLQERR_OK)
 					return false;
 				return true;
 			}
@@ -840,7 +840,7 @@ namespace Calranex.CtiOs.Cil
 					LOG(LOW, "GetNextEvent, Retrieving next queue item");
 					try
 					{
-						msg = (ServiceMessage)m_receiveQ.GetNextItem();
+						msg = m_receiveQ.GetNextItem();
 					}
 					catch
 					{
@@ -929,7 +929,7 @@ namespace Calranex.CtiOs.Cil
 					LOG(LOW, "EmptyReceiveQueue, Retrieving next queue item");
 					try
 					{
-						msg = (ServiceMessage)m_receiveQ.GetNextItem();
+						msg = m_receiveQ.GetNextItem();
 					}
 					catch{
 						//done processing
