@@ -172,7 +172,7 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it set on the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 // CTIOS_LASTERROR holds one code per thread, so setting it by name writes only the
                 // calling thread's slot and never replaces the whole table.
@@ -213,7 +213,7 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it set on the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 // The long is cast to int, which keeps only the low 32 bits: 0x1_0000_0005 is
                 // stored as 5.
@@ -235,10 +235,10 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it set on the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 // The short widens to int unchanged, so negative codes stay negative.
-                return SetLastError( (int)nValue );
+                return SetLastError( nValue );
             }
             else
             {
@@ -257,7 +257,7 @@ namespace Calranex.CtiOs.Cil
             // Watch out for CTIOS_LASTERROR, only want it set on the current thread!!!
             if ( ePropName == Enum_CtiOs.CTIOS_LASTERROR )
             {
-                return SetLastError( (int)nValue );
+                return SetLastError( nValue );
             }
             else
             {
@@ -275,9 +275,9 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it set on the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
-                return SetLastError( (int)iValue );
+                return SetLastError( iValue );
             }
             else
             {
@@ -408,7 +408,7 @@ namespace Calranex.CtiOs.Cil
         /// <returns>true if the operation succeeded, otherwise false.</returns>
         virtual public bool SetValueUInt( Enum_CtiOs eKeyID, long lValue )
         {
-            if( (int)eKeyID == (int)Enum_CtiOs.CTIOS_LASTERROR )
+            if( eKeyID == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 // Same 32-bit truncation as the string-keyed UInt setter.
                 return SetLastError( (int)lValue );
@@ -427,7 +427,7 @@ namespace Calranex.CtiOs.Cil
         /// <returns>true if the operation succeeded, otherwise false.</returns>
         virtual public bool SetValueUShort( Enum_CtiOs eKeyID, int iValue )
         {
-            if( (int)eKeyID == (int)Enum_CtiOs.CTIOS_LASTERROR )
+            if( eKeyID == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 return SetLastError( iValue );
             }
@@ -451,7 +451,7 @@ namespace Calranex.CtiOs.Cil
             {
                 // Watch out for CTIOS_LASTERROR, only want it set on the current thread!!!
                 if ( sPropName != null &&
-                     (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                     CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
                 {
                     // An existing CTIOS_LASTERROR key is still written per thread, as in SetValue.
                     return SetLastError( iValue );
@@ -607,7 +607,7 @@ namespace Calranex.CtiOs.Cil
             if ( m_arProperties.IsValid( eKeyID ) )
             {
                 // Watch out for CTIOS_LASTERROR, only want it set on the current thread!!!
-                if ((int)eKeyID == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                if (eKeyID == Enum_CtiOs.CTIOS_LASTERROR )
                 {
                     return SetLastError( iValue );
                 }
@@ -966,7 +966,7 @@ namespace Calranex.CtiOs.Cil
         virtual public bool GetValueInt( Enum_CtiOs eKeyID, out int nValue )
         {
             // CTIOS_LASTERROR reads the calling thread's entry, not the stored array.
-            if( (int)eKeyID == (int)Enum_CtiOs.CTIOS_LASTERROR )
+            if( eKeyID == Enum_CtiOs.CTIOS_LASTERROR )
                 return GetLastError( out nValue );
 
             return m_arProperties.GetValueInt( eKeyID, out nValue );
@@ -974,7 +974,7 @@ namespace Calranex.CtiOs.Cil
 
         virtual public bool GetValueUInt( Enum_CtiOs eKeyID, out long nValue )
         {
-            if( (int)eKeyID == (int)Enum_CtiOs.CTIOS_LASTERROR )
+            if( eKeyID == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 // Widening int to long keeps the sign, so a negative error code comes back
                 // negative.
@@ -989,7 +989,7 @@ namespace Calranex.CtiOs.Cil
 
         virtual public bool GetValueShort( Enum_CtiOs eKeyID, out short nValue )
         {
-            if( (int)eKeyID == (int)Enum_CtiOs.CTIOS_LASTERROR )
+            if( eKeyID == Enum_CtiOs.CTIOS_LASTERROR )
             { 
                 bool ret = GetLastError( out int tempValue );
 			
@@ -1003,7 +1003,7 @@ namespace Calranex.CtiOs.Cil
 
         virtual public bool GetValueUShort( Enum_CtiOs eKeyID, out int nValue )
         {
-            if( (int)eKeyID == (int)Enum_CtiOs.CTIOS_LASTERROR )
+            if( eKeyID == Enum_CtiOs.CTIOS_LASTERROR )
                 return GetLastError( out nValue );
 
             return m_arProperties.GetValueUShort( eKeyID, out nValue );
@@ -1081,7 +1081,7 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it get from the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 return GetLastError( out nValue );
             }
@@ -1101,7 +1101,7 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it get from the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 bool ret = GetLastError( out int tempValue );
 									
@@ -1124,7 +1124,7 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it get from the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 bool ret = GetLastError( out int tempValue );
 									
@@ -1147,7 +1147,7 @@ namespace Calranex.CtiOs.Cil
         {
             // Watch out for CTIOS_LASTERROR, only want it get from the current thread!!!
             if ( sPropName != null &&
-                (int)CtiOs_KeyStringMap.GetKeyID( sPropName ) == (int)Enum_CtiOs.CTIOS_LASTERROR )
+                CtiOs_KeyStringMap.GetKeyID( sPropName ) == Enum_CtiOs.CTIOS_LASTERROR )
             {
                 return GetLastError( out nValue );
             }

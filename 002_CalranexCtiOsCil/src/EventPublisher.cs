@@ -170,7 +170,7 @@ namespace Calranex.CtiOs.Cil
         {
             m_sClass = Utility_Methods.GetSimpleClassName(this);
             m_log = LogManager.Instance();
-            LOG(4096,"EventPublisher()");
+            LOG((int)TraceLevel.METHOD_LOW,"EventPublisher()");
 
             // initialize the event handler maps
             m_AgentHandlerMap = Hashtable.Synchronized(new Hashtable());
@@ -210,17 +210,17 @@ namespace Calranex.CtiOs.Cil
         {
             // The enum is widened to long first and then narrowed to int, so the ID carried in the
             // event arguments is the low 32 bits of the EventID value.
-            int iEventID = (int) (long)eEventID;
-            EventPublisherEventHandler AgentList;
+            int iEventID = (int)eEventID;
+            EventPublisherEventHandler TypeList;
             EventPublisherEventHandler AllInOneList;
 
-            LOG(4096,"FireEvent, Firing " + CtiOs_EnumStrings.EventIDToString((EventID)(long) iEventID) + " Event to Listeners");
+            LOG((int)TraceLevel.METHOD_LOW,"FireEvent, Firing " + CtiOs_EnumStrings.EventIDToString((EventID)iEventID) + " Event to Listeners");
 
             // create the .Net event arguments data structure for the event
             EventPublisherEventArgs EventArgs = new EventPublisherEventArgs(iEventID, rArgs);
 
             // fire the event to all subscribers
-            AgentList=null;
+            TypeList=null;
             // The lock guards only the read and copy of the delegate; the invocation below runs
             // outside it, so a handler that subscribes or unsubscribes during dispatch cannot
             // deadlock on this lock.
@@ -229,12 +229,12 @@ namespace Calranex.CtiOs.Cil
             {
                 // An event type with no matching list logs a warning and yields null; the event
                 // then reaches only the catch-all listeners.
-                AgentList=GetSubscriberListByEventType(eType);
-                if ( AgentList != null ) // cannot use null-coaslescing operator(??) for delegates
+                TypeList=GetSubscriberListByEventType(eType);
+                if ( TypeList != null ) // cannot use null-coaslescing operator(??) for delegates
                 {
                     //We need to clone the delegate, as more than one client can 
                     //Subscribe to the same delegate
-                    AgentList = (EventPublisherEventHandler)AgentList.Clone(); 
+                    TypeList = (EventPublisherEventHandler)TypeList.Clone(); 
                 }
             }
             finally
@@ -244,8 +244,8 @@ namespace Calranex.CtiOs.Cil
             // Handlers run on the calling thread in subscription order. If one throws, the
             // remaining handlers in this list and the whole catch-all list are skipped for this
             // event.
-            if (AgentList != null )
-                AgentList( null, EventArgs );
+            if (TypeList != null )
+                TypeList( null, EventArgs );
 
             // The catch-all list is fired second, after the type-specific list, so a listener
             // subscribed to both lists receives the same event args object twice, type-specific
@@ -283,7 +283,7 @@ namespace Calranex.CtiOs.Cil
             // or fire.
             lock(this)
             {
-                LOG(1024,"SetSession()");
+                LOG((int)TraceLevel.METHOD_AVG,"SetSession()");
 
                 // A null session is ignored, so the current session cannot be cleared through this
                 // method.
@@ -301,12 +301,12 @@ namespace Calranex.CtiOs.Cil
         // ---------------------------------------------------------------------------
         protected internal virtual CilError AddEventListener(IGenericEvents Listener, SubscriberList iListID)
         {
-           LOG(1024,"AddEventListener()");
+           LOG((int)TraceLevel.METHOD_AVG,"AddEventListener()");
 
             // ignore null arguments
             if(Listener == null)
             {
-                LOG(2,"AddEventListener, Argument Listener is null");
+                LOG((int) LogManager.eLogMask.LOGWARNING,"AddEventListener, Argument Listener is null");
                 return CilError.E_CTIOS_INVALID_ARGUMENT;
             }
 
@@ -323,28 +323,28 @@ namespace Calranex.CtiOs.Cil
         // ---------------------------------------------------------------------------
         protected internal virtual CilError RemoveEventListener(IGenericEvents Listener, SubscriberList iListID)
         {
-            EventPublisherEventHandler AgentList;
+            EventPublisherEventHandler IdList;
 
-            LOG(1024,"RemoveEventListener()");
+            LOG((int)TraceLevel.METHOD_AVG,"RemoveEventListener()");
 
             // ignore null arguments
             if(Listener == null)
             {
-                LOG(2,"RemoveEventListener, Argument Listener is null");
+                LOG((int) LogManager.eLogMask.LOGWARNING,"RemoveEventListener, Argument Listener is null");
                 return CilError.E_CTIOS_INVALID_ARGUMENT;
             }
 
             // find the associated subscriber list
-            AgentList=null;
+            IdList=null;
             Monitor.Enter(SyncSubscrListObj);
             try
             {
                 // Here null means the list has no subscribers as well as an unknown ID, so
                 // removing from an empty valid list returns CIL_FAIL rather than CIL_OK.
-                AgentList=GetSubscriberListByID((int)iListID);
-                if( AgentList == null)
+                IdList=GetSubscriberListByID((int)iListID);
+                if( IdList == null)
                 {
-                    LOG(2,"RemoveEventListener, Unknown subscriber list: " + iListID + " Cannot remove listener.");
+                    LOG((int) LogManager.eLogMask.LOGWARNING,"RemoveEventListener, Unknown subscriber list: " + iListID + " Cannot remove listener.");
 
                     return CilError.CIL_FAIL;
                 }
@@ -467,7 +467,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         else
                         {
-                            LOG(1,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
+                            LOG((int)TraceLevel.CRIT,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
                             return CilError.CIL_FAIL;
                         }
                     }
@@ -503,7 +503,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         else
                         {
-                            LOG(1,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
+                            LOG((int)TraceLevel.CRIT,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
                             return CilError.CIL_FAIL;
                         }
                     }
@@ -535,7 +535,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         else
                         {
-                            LOG(1,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
+                            LOG((int)TraceLevel.CRIT,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
                             return CilError.CIL_FAIL;
                         }
                     }
@@ -565,7 +565,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         else
                         {
-                            LOG(1,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
+                            LOG((int)TraceLevel.CRIT,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
                             return CilError.CIL_FAIL;
                         }
                     }
@@ -597,7 +597,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         else
                         {
-                            LOG(1,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
+                            LOG((int)TraceLevel.CRIT,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
                             return CilError.CIL_FAIL;
                         }
                     }
@@ -630,7 +630,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         else
                         {
-                            LOG(1,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
+                            LOG((int)TraceLevel.CRIT,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
                             return CilError.CIL_FAIL;
                         }
                     }
@@ -660,7 +660,7 @@ namespace Calranex.CtiOs.Cil
                         }
                         else
                         {
-                            LOG(1,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
+                            LOG((int)TraceLevel.CRIT,"Failure adding Listener " + Utility_Methods.GetSimpleClassName(Listener) + " to the (SubscriberList)iListID list!");
                             return CilError.CIL_FAIL;
                         }
                     }

@@ -695,7 +695,7 @@ namespace Calranex.CtiOs.Cil
             //      (1) ObjectManager::GetTarget will be called for all events...each event can have additional pre-processing in here, but if you
             //      need to return a specific Object, you'll have to overload GetTarget and do it yourself.
             if (rArgs == null) return null;
-            Arguments rNestedArgs; bool bSucced=false;
+            Arguments rNestedArgs; bool bSucceeded=false;
             // The flag is updated only when the event carries it, so the last value seen applies
             // to all later events.
             if (rArgs.IsValid(Enum_CtiOs.eBlockAllEvents))      rArgs.GetValueBool(Enum_CtiOs.eBlockAllEvents, out m_bIsBlockAllEvents);
@@ -705,8 +705,8 @@ namespace Calranex.CtiOs.Cil
                 if  (m_bIsBlockAllEvents) rArgs.SetValue(Enum_CtiOs.eNotifyPeer,false);
                 else rArgs.SetValue(Enum_CtiOs.eNotifyPeer,true);
             }
-            bSucced = rArgs.GetValueArray(Enum_CtiOs.eNestedUDMData, out rNestedArgs);
-            if (rNestedArgs == null || !bSucced) return rArgs;
+            bSucceeded = rArgs.GetValueArray(Enum_CtiOs.eNestedUDMData, out rNestedArgs);
+            if (rNestedArgs == null || !bSucceeded) return rArgs;
 
             //Add the contents to the Event Args 
             //  --Note we should really only need to add the nested Args in to the current structure as opposed to copying?
@@ -729,8 +729,8 @@ namespace Calranex.CtiOs.Cil
         /// <summary>
         /// Return codes of 1 or more count as success. Zero and negative codes count as failure.
         /// </summary>
-        public static bool CIL_SUCCESS(int iRetCode)            { return (iRetCode >= 1); }
-        public static bool CIL_SUCCESS(CilError eRetCode)       { return ((int)eRetCode >= 1); }
+        public static bool CIL_SUCCESS(int iRetCode)            { return (iRetCode >= (int)CilError.CIL_OK); }
+        public static bool CIL_SUCCESS(CilError eRetCode)       { return ((int)eRetCode >= (int)CilError.CIL_OK); }
         public static bool CIL_FAILED(int iRetCode)             { return !CIL_SUCCESS(iRetCode); }
         public static bool CIL_FAILED(CilError eRetCode)        { return !CIL_SUCCESS(eRetCode); }
          /// <summary>Sets Processed Post Logout</summary>
