@@ -65,43 +65,43 @@ namespace Calranex.CtiOs.Cil
 		///	<returns>Prefix string.</returns>
 		protected internal virtual string GetTracePrefix()
 		{
-			string iType = null;
+			string sType = null;
 			switch(m_iType)
 			{
 				case ArgDataType.ARG_NOTSET:
-					iType = "ARG_NOTSET";
+					sType = "ARG_NOTSET";
 					break;
 				case ArgDataType.ARG_INT:
-					iType = "ARG_INT";
+					sType = "ARG_INT";
 					break;
 				case ArgDataType.ARG_STRING:
-					iType = "ARG_STRING";
+					sType = "ARG_STRING";
 					break;
 				case ArgDataType.ARG_ARGARRAY:
-					iType = "ARG_ARGARRAY";
+					sType = "ARG_ARGARRAY";
 					break;
 				case ArgDataType.ARG_ARGUMENT:
-					iType = "ARG_ARGUMENT";
+					sType = "ARG_ARGUMENT";
 					break;
 				case ArgDataType.ARG_BOOL:
-					iType = "ARG_BOOL";
+					sType = "ARG_BOOL";
 					break;
 				case ArgDataType.ARG_UINT:
-					iType = "ARG_UINT";
+					sType = "ARG_UINT";
 					break;
 				case ArgDataType.ARG_USHORT:
-					iType = "ARG_USHORT";
+					sType = "ARG_USHORT";
 					break;
 				case ArgDataType.ARG_SHORT:
-					iType = "ARG_SHORT";
+					sType = "ARG_SHORT";
 					break;
 				default:
-					iType = "ARG_NOTSET";
+					sType = "ARG_NOTSET";
 					break;
 			}
 			// The hash code tells instances apart in the trace. The type name comes from the
 			// switch above, and unknown values such as the serial tags print as ARG_NOTSET.
-			return this.m_sClass + "(" + this.GetHashCode() + ", type: " + iType + ").";
+			return this.m_sClass + "(" + this.GetHashCode() + ", type: " + sType + ").";
 		}
 
 		/// <summary>
@@ -148,11 +148,11 @@ namespace Calranex.CtiOs.Cil
 		public static readonly long MAX_USHORT = 65535;
 
 		/// <summary>The maximum size of a 32-bit integer.</summary>
-		public static readonly long MAX_INT = (Int32)2147483647;
+		public static readonly long MAX_INT = 2147483647;
 		
 		/// <summary>The maximum size of a 32-bit unsigned integer. 
 		/// 0 to 4,294,967,295</summary>
-		public static readonly long MAX_UINT = (long)0xFFFFFFFF;
+		public static readonly long MAX_UINT = 0xFFFFFFFF;
 		
 		/// <summary>The minimum size of a 16-bit integer.</summary>
 		public static readonly long MIN_SHORT = -32768;
@@ -338,7 +338,7 @@ namespace Calranex.CtiOs.Cil
 				// Int64.Parse accepts an optional leading sign and surrounding white space, so
 				// "-12" and " 7 " count as numeric here, not just bare digits. A FormatException,
 				// or an OverflowException for digits beyond a long, is turned into false.
-				long k = Int64.Parse(sVal);
+				Int64.Parse(sVal);
 			}
 			catch(System.SystemException fe)
 			{
@@ -524,8 +524,8 @@ namespace Calranex.CtiOs.Cil
 					break;
 				  case ArgDataType.ARG_USHORT:
 					// 32768..65535 do not fit a short and are rejected.
-					if((IsValidShort((int)m_ushortval)))
-						m_shortval = (short)(uint)m_ushortval;
+					if((IsValidShort(m_ushortval)))
+						m_shortval = (short)m_ushortval;
 					else
 						return false;
 					break;
@@ -536,19 +536,19 @@ namespace Calranex.CtiOs.Cil
 					if(IsNumeric(m_string))
 					{
 						//Int64 is being used as a place holder for a large integer.
-						Int64 NValue = 0;
+						Int64 lValue = 0;
 						try
 						{
 							
-							NValue = Int64.Parse(m_string); 
+							lValue = Int64.Parse(m_string); 
 						}
 						catch(System.FormatException fe)
 						{
 							LOG(Arg.WARN, "GetValueShort, Cannot convert \"" + m_string + "\", " + fe.Message);
 							return false;
 						}
-						if(IsValidShort(NValue))
-							m_shortval = (short)NValue;
+						if(IsValidShort(lValue))
+							m_shortval = (short)lValue;
 						else
 							return false;
 					}
@@ -792,7 +792,7 @@ namespace Calranex.CtiOs.Cil
 		{
 			lock(m_cs)
 			{
-				INIT_ARG(ArgDataType.ARG_INT, (System.Int32) iValue);
+				INIT_ARG(ArgDataType.ARG_INT, iValue);
 			}
 			return true;
 		}
@@ -886,7 +886,7 @@ namespace Calranex.CtiOs.Cil
 		{
 			lock(m_cs)
 			{
-				INIT_ARG(ArgDataType.ARG_SHORT, (System.Int16) nValue);
+				INIT_ARG(ArgDataType.ARG_SHORT, nValue);
 			}
 			return true;
 		}
@@ -959,16 +959,16 @@ namespace Calranex.CtiOs.Cil
 						return(SetValueUInt(lResult));
 
 					  case ArgDataType.ARG_USHORT:
-					int iResult3 = 0;
-						if(!rArg.GetValueUShort(out iResult3))
+					int usResult = 0;
+						if(!rArg.GetValueUShort(out usResult))
 							return false;
-						return(SetValueUShort(iResult3));
+						return(SetValueUShort(usResult));
 						
 					  case ArgDataType.ARG_SHORT:
-					short	iResult2 = 0;
-						if(!rArg.GetValueShort(out iResult2))
+					short	nResult = 0;
+						if(!rArg.GetValueShort(out nResult))
 							return false;
-						return(SetValue(iResult2));
+						return(SetValue(nResult));
 						
 					  case ArgDataType.ARG_BOOL:
 					bool bResult = false;
@@ -1047,7 +1047,7 @@ namespace Calranex.CtiOs.Cil
 						   writeReturn = rSerialize.WriteUByte((System.Int16) m_intval);
 						break;
 						case ArgDataType.ARG_SERIAL_INT_AS_USHORT:
-						   writeReturn = rSerialize.WriteUShort((int)m_intval);
+						   writeReturn = rSerialize.WriteUShort(m_intval);
 						break;
 						case ArgDataType.ARG_SERIAL_INT_AS_SHORT:
 						   writeReturn = rSerialize.WriteShort((System.Int16) m_intval);
@@ -1120,7 +1120,7 @@ namespace Calranex.CtiOs.Cil
 						   writeReturn = rSerialize.WriteUByte((System.Int16) m_ushortval);
 						break;
 						default:
-						   writeReturn = rSerialize.WriteUShort((int) m_ushortval);
+						   writeReturn = rSerialize.WriteUShort(m_ushortval);
 						break;
 					}
 					if(writeReturn < 0)
@@ -1153,10 +1153,10 @@ namespace Calranex.CtiOs.Cil
 						   writeReturn = rSerialize.WriteByte((byte) m_shortval);
 						break;
 						case ArgDataType.ARG_SERIAL_SHORT_AS_UBYTE:
-						   writeReturn = rSerialize.WriteUByte((System.Int16) m_shortval);
+						   writeReturn = rSerialize.WriteUByte(m_shortval);
 						break;
 						default:
-						   writeReturn = rSerialize.WriteShort((System.Int16) m_shortval);
+						   writeReturn = rSerialize.WriteShort(m_shortval);
 						break;
 					}
 					
@@ -1178,7 +1178,7 @@ namespace Calranex.CtiOs.Cil
 					}
 					
 					LOG(LOGIC, "Pack2, writing value " + m_boolval);
-					if(rSerialize.WriteBool((bool) m_boolval) < 0)
+					if(rSerialize.WriteBool(m_boolval) < 0)
 					{
 						LOG(CRIT, "Pack2, failed to write value " + m_boolval);
 						return - 1;
@@ -1279,9 +1279,9 @@ namespace Calranex.CtiOs.Cil
 						   // A byte of 128..255 stands for -128..-1. For example, 251 - 256 = -5.
 						   // This reverses the signed-byte write in Pack2.
 						   if(itIntAsByte >= 128)
-							   m_intval = (int) (itIntAsByte - 256);
+							   m_intval = itIntAsByte - 256;
 						   else
-							   m_intval = (int) itIntAsByte;
+							   m_intval = itIntAsByte;
 						   //Type now is ARG_INT, because we are just stored a 4byte expanded Arg value of
 						   //type ARG_INT (unpacked compressed Arg).
 						   m_iType = ArgDataType.ARG_INT;
@@ -1299,7 +1299,7 @@ namespace Calranex.CtiOs.Cil
 					   LOG(LOGIC, "Unpack2, read type " + m_iType + ", (int as ubyte)");
 					   try
 					   {
-						   m_intval = (int) rSerialize.ReadUByte();
+						   m_intval = rSerialize.ReadUByte();
 						   //Type now is ARG_INT, because we are just stored a 4byte expanded Arg value of
 						   //type ARG_INT (unpacked compressed Arg).
 						   m_iType = ArgDataType.ARG_INT;
@@ -1317,7 +1317,7 @@ namespace Calranex.CtiOs.Cil
 					   LOG(LOGIC, "Unpack2, read type " + m_iType + ", (int as ushort)");
 					   try
 					   {
-						   m_intval = (int) rSerialize.ReadUShort();
+						   m_intval = rSerialize.ReadUShort();
 						   //Type now is ARG_INT, because we are just stored a 4byte (size of int)
 						   //value of type ARG_INT (unpacked compressed Arg).
 						   m_iType = ArgDataType.ARG_INT;
@@ -1335,7 +1335,7 @@ namespace Calranex.CtiOs.Cil
 					   LOG(LOGIC, "Unpack2, read type " + m_iType + ", (int as short)");
 					   try
 					   {
-						   m_intval = (int) rSerialize.ReadShort();
+						   m_intval = rSerialize.ReadShort();
 						   //Type now is ARG_INT, because we are just stored a 4byte (size of int)
 						   //value of type ARG_INT (unpacked compressed Arg).
 						   m_iType = ArgDataType.ARG_INT;
@@ -1371,7 +1371,7 @@ namespace Calranex.CtiOs.Cil
 					   LOG(LOGIC, "Unpack2, read type " + m_iType + ", (uint as ubyte)");
 					   try
 					   {
-						   m_uintval = (uint) ((int) rSerialize.ReadUByte());
+						   m_uintval = (uint) rSerialize.ReadUByte();
 						   //Type now is ARG_UINT, because we are just stored a 4byte Arg value of
 						   //type ARG_UINT (unpacked compressed Arg)
 						   m_iType = ArgDataType.ARG_UINT;
@@ -1398,7 +1398,7 @@ namespace Calranex.CtiOs.Cil
 						   if(itShortAsByte >= 128)
 							   m_shortval = (short) (itShortAsByte - 256);
 						   else
-							   m_shortval = (short) itShortAsByte;
+							   m_shortval = itShortAsByte;
 						   
 						   //Type now is ARG_SHORT, because we are just stored a 2byte expanded Arg value of
 						   //type ARG_SHORT (unpacked compressed Arg).
@@ -1418,7 +1418,7 @@ namespace Calranex.CtiOs.Cil
 					   LOG(LOGIC, "Unpack2, read type " + m_iType + ", (short as ubyte)");
 					   try
 					   {
-						   m_shortval = (short) rSerialize.ReadUByte();
+						   m_shortval = rSerialize.ReadUByte();
 						   //Type now is ARG_SHORT, because we are just stored a 2byte (short)
 						   //value of type ARG_SHORT (unpacked compressed Arg).
 						   m_iType = ArgDataType.ARG_SHORT;
@@ -1468,7 +1468,7 @@ namespace Calranex.CtiOs.Cil
 					   LOG(LOGIC, "Unpack2, read type " + m_iType + ", (unsigned int)");
 					   try
 					   {
-						   m_uintval = (uint) rSerialize.ReadUInt();
+						   m_uintval = rSerialize.ReadUInt();
 						   LOG(LOGIC, "Unpack2, read value " + m_uintval);
 					   }
 					   catch(System.Exception e)

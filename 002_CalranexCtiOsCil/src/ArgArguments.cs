@@ -79,7 +79,7 @@ namespace Calranex.CtiOs.Cil
                 // Wire format is a one-byte presence flag: 0x01 followed by the packed Arguments,
                 // or 0x00 alone for a null reference. Unpack2 reads the same flag.
                 byte[] bData = new byte[1];
-                bData[0] = (byte)0x01;
+                bData[0] = 0x01;
 
                 if (m_Arguments != null)
                 {
@@ -99,7 +99,7 @@ namespace Calranex.CtiOs.Cil
                 }
                 else
                 {
-                    bData[0] = (byte)0x00;
+                    bData[0] = 0x00;
 
                     if (rSerialize.Write(bData, 1) < 0)
                     {
@@ -111,7 +111,7 @@ namespace Calranex.CtiOs.Cil
 
                 // Returns 1 on success and -1 on any write failure, matching the sign test callers
                 // use.
-                return (int)1;
+                return 1;
             }
 		}
 
@@ -136,7 +136,7 @@ namespace Calranex.CtiOs.Cil
                 {
                     LOG(Arg.CRIT, "Unpack2, Failed to read ArgArguments reference initialized flag due to: " + e.Message);
 
-                    return (int)-1;
+                    return -1;
                 }
 
                 // Cleared before the flag is tested, so a 0x00 flag leaves the value null rather
@@ -145,7 +145,7 @@ namespace Calranex.CtiOs.Cil
 
                 // Any flag value other than 0x01 is treated as absent, leaving m_Arguments null
                 // and still returning success.
-                if (bRead[0] == (byte)0x01)
+                if (bRead[0] == 0x01)
                 {
                     m_Arguments = new Arguments();
 
@@ -158,7 +158,7 @@ namespace Calranex.CtiOs.Cil
                     }
                 }
 
-                return (int)1;
+                return 1;
             }
 		}
 	}

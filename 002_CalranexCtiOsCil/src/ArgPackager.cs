@@ -136,9 +136,6 @@ namespace Calranex.CtiOs.Cil
 		{
 			LOG( METHODS, "Pack2()");
 
-			// This buffer is not used by the rest of the method; all output goes to rSerialize.
-			Serialize oSerialize = new Serialize(4000);
-
 			// The checked cast throws OverflowException for a class id above short.MaxValue
 			// instead of truncating it. Any result of zero or less from WriteUByte counts as
 			// failure.

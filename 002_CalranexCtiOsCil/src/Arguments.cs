@@ -138,12 +138,12 @@ namespace Calranex.CtiOs.Cil
          m_PrevMapEntry = null;
          // String keys compare case-insensitively, so "Key" and "KEY" land on the same entry; both
          // maps are wrapped as synchronized, and the class also locks m_cs around multi-step work.
-         SortedList localHashtable = new SortedList( new CaseInsensitiveComparer() );
-         m_ArgMap = SortedList.Synchronized( localHashtable );
+         SortedList localSortedList = new SortedList( new CaseInsensitiveComparer() );
+         m_ArgMap = SortedList.Synchronized( localSortedList );
          // Keyword IDs sort in ascending numeric order, and that order is the order seen by
          // index-based access and by Pack2.
-         localHashtable = new SortedList();
-         m_ArgMapInt = SortedList.Synchronized( localHashtable );
+         localSortedList = new SortedList();
+         m_ArgMapInt = SortedList.Synchronized( localSortedList );
       }
 
       /// <summary>
@@ -265,7 +265,6 @@ namespace Calranex.CtiOs.Cil
          lock( m_cs )
          {
             // Don't bother with this if the index is beyond the size
-            IDictionaryEnumerator itReturnValue;
             // A position beyond the count cannot be reached, so the walk is skipped.
             if ( (m_ArgMap == null) || (m_ArgMap.Count < iIndex) )
             {
@@ -308,8 +307,7 @@ namespace Calranex.CtiOs.Cil
                LOG( WARN, "FindItem, Index(" + iIndex + ") out of range." );
                return null;
             }
-            itReturnValue = (IDictionaryEnumerator) m_PrevMapEntry;
-            return itReturnValue;
+            return m_PrevMapEntry;
          }
       }
 
@@ -322,7 +320,6 @@ namespace Calranex.CtiOs.Cil
       {
          lock( m_cs )
          {
-            IDictionaryEnumerator itReturnValue;
             // Don't bother with this if the index is beyond the size
             if ( (m_ArgMapInt == null) || (m_ArgMapInt.Count < iIndex) )
             {
@@ -363,8 +360,7 @@ namespace Calranex.CtiOs.Cil
                return null;
             }
 
-            itReturnValue = (IDictionaryEnumerator) m_PrevMapEntryInt;
-            return itReturnValue;
+            return m_PrevMapEntryInt;
          }
       }
 
@@ -458,7 +454,6 @@ namespace Calranex.CtiOs.Cil
 
          LOG( METHODS, "RemoveItem( string \"" + sKey + "\" )" );
          int   iKeyID;
-         int   keyID;
          //
          // Check to see if we need to use the ints or strings
          //
@@ -467,16 +462,15 @@ namespace Calranex.CtiOs.Cil
             // A text key naming a known keyword is stored under the number, so it must be removed
             // from the keyword map, not the text map.
             iKeyID = (int) CtiOs_KeyStringMap.GetKeyID( sKey );
-            if ( iKeyID > 0 )
+            if ( iKeyID > Int32_CtiOs.ekwUnknownKeyword )
             {
-               keyID = iKeyID;
                //
                // Since there are so few ints we can afford to erase
                // these items
                //
-               if ( m_ArgMapInt.Contains( keyID ) )
+               if ( m_ArgMapInt.Contains( iKeyID ) )
                {
-                  m_ArgMapInt.Remove( keyID );
+                  m_ArgMapInt.Remove( iKeyID );
                   // Removal invalidates the cached enumerators and shifts the positions of later
                   // entries.
                   ResetIterators();
@@ -533,7 +527,6 @@ namespace Calranex.CtiOs.Cil
       public virtual bool GetValue(string sKey, out Arg obArg)
       {
          int   iKeyID;
-         int   keyID;
          lock( m_cs )
          {
             // obArg is null on every false return.
@@ -550,13 +543,12 @@ namespace Calranex.CtiOs.Cil
             iKeyID = (int) CtiOs_KeyStringMap.GetKeyID( sKey );
             // Text keys naming a known keyword are looked up only in the keyword map; a miss there
             // does not fall back to the text map.
-            if ( iKeyID > 0 )
+            if ( iKeyID > Int32_CtiOs.ekwUnknownKeyword )
             {
-               keyID = iKeyID;
                // found a valid key id, now try to find the Arg
-               if ( m_ArgMapInt.Contains( keyID ) )
+               if ( m_ArgMapInt.Contains( iKeyID ) )
                {
-                  obArg = (Arg) m_ArgMapInt[ keyID ];
+                  obArg = (Arg) m_ArgMapInt[ iKeyID ];
                   return true;
                }
                return false;
@@ -967,7 +959,6 @@ namespace Calranex.CtiOs.Cil
          lock( m_cs )
          {
             int   iKeyID;
-            int   keyID;
             if ( null == sKey )
             {
                return null;
@@ -980,12 +971,11 @@ namespace Calranex.CtiOs.Cil
             iKeyID = (int) CtiOs_KeyStringMap.GetKeyID( sKey );
             // Known keyword names go to the keyword map, so "name" and the keyword number refer to
             // one entry.
-            if ( iKeyID > 0 )
+            if ( iKeyID > Int32_CtiOs.ekwUnknownKeyword )
             {
-               keyID = iKeyID;
-               if ( m_ArgMapInt.Contains( keyID ) )
+               if ( m_ArgMapInt.Contains( iKeyID ) )
                {
-                  return (Arg) m_ArgMapInt[ keyID ];
+                  return (Arg) m_ArgMapInt[ iKeyID ];
                }
 
                //
@@ -993,7 +983,7 @@ namespace Calranex.CtiOs.Cil
                //
                ResetIterators();
                Arg arNew = new Arg();
-               m_ArgMapInt[ keyID ] = arNew;
+               m_ArgMapInt[ iKeyID ] = arNew;
                return arNew;
             }
 
@@ -1741,7 +1731,6 @@ namespace Calranex.CtiOs.Cil
          sKey = sKey.Trim();
 
          int   iKeyID;
-         int   keyID;
          //
          // Check to see if we need to use the ints or strings
          //
@@ -1751,8 +1740,7 @@ namespace Calranex.CtiOs.Cil
             // Known keyword names are checked only in the keyword map.
             if ( iKeyID > Int32_CtiOs.ekwUnknownKeyword )
             {
-               keyID = iKeyID;
-               return m_ArgMapInt.Contains( keyID );
+               return m_ArgMapInt.Contains( iKeyID );
             }
             return m_ArgMap.Contains( sKey );
          }
@@ -1883,7 +1871,7 @@ namespace Calranex.CtiOs.Cil
             return -1;
          }
          int     iOverallByteCount       = 0;
-         int     iLoopLimitOuterArgLoop  = 0;
+         int     iArgsWritten            = 0;
          string  keyName;
          Int32   keyID;
          byte    iendOfString            = 0;
@@ -1928,7 +1916,7 @@ namespace Calranex.CtiOs.Cil
                   Arg pArg =(Arg) curMapEntry.Value;
 
                   LOG( LOGIC, "Arguments(" + GetHashCode() +
-                              ").Pack2, writing Arg[" + (iLoopLimitOuterArgLoop+1) + "] Key Size 0xFFFF");
+                              ").Pack2, writing Arg[" + (iArgsWritten+1) + "] Key Size 0xFFFF");
 
                   //
                   // Key size 0xFFFF : means binary/integer key
@@ -1937,14 +1925,14 @@ namespace Calranex.CtiOs.Cil
                   if ( 0 > ( iOverallByteCount = rSerialize.WriteUShort( 0xFFFF ) ) )
                   {
                      LOG( CRIT, "Arguments(" + GetHashCode() +
-                                 ").Pack2, failed to write Arg[" + (iLoopLimitOuterArgLoop+1) +
+                                 ").Pack2, failed to write Arg[" + (iArgsWritten+1) +
                                  "] Key Size 0xFFFF" );
 
                      return iOverallByteCount;
                   }
 
                   LOG( LOGIC, "Arguments(" + GetHashCode() +
-                              ").Pack2, writing Arg[" + (iLoopLimitOuterArgLoop+1) +
+                              ").Pack2, writing Arg[" + (iArgsWritten+1) +
                               "] Key \"" + CtiOs_KeyStringMap.GetKeyName( keyID ) + "\"" );
 
                   //
@@ -1953,7 +1941,7 @@ namespace Calranex.CtiOs.Cil
                   if ( 0 > ( iOverallByteCount = rSerialize.WriteUShort( keyID ) ) )
                   {
                      LOG( CRIT, "Arguments(" + GetHashCode() +
-                                 ").Pack2, failed to write Arg[" + (iLoopLimitOuterArgLoop+1) +
+                                 ").Pack2, failed to write Arg[" + (iArgsWritten+1) +
                                  "] Key \"" + CtiOs_KeyStringMap.GetKeyName( keyID ) + "\"" );
 
                      return iOverallByteCount;
@@ -1964,12 +1952,12 @@ namespace Calranex.CtiOs.Cil
                   //
                   if ( 0 > ( iOverallByteCount = ArgPackager.Pack2( rSerialize, pArg ) ) )
                   {
-                     LOG( CRIT, "Pack2, failed to Pack Arg[" + (iLoopLimitOuterArgLoop+1) +
+                     LOG( CRIT, "Pack2, failed to Pack Arg[" + (iArgsWritten+1) +
                                 "], Key: \"" + CtiOs_KeyStringMap.GetKeyName( keyID ) + "\"" );
                      return iOverallByteCount;
                   }
 
-                  iLoopLimitOuterArgLoop++;
+                  iArgsWritten++;
                } // end while loop
 
                //
@@ -1986,7 +1974,7 @@ namespace Calranex.CtiOs.Cil
                   int iKeyNameSize = 0;
                   iKeyNameSize = keyName.Length;
 
-                  LOG( LOGIC, "Pack2, writing Arg[" + (iLoopLimitOuterArgLoop+1) +
+                  LOG( LOGIC, "Pack2, writing Arg[" + (iArgsWritten+1) +
                               "] Key Size " + iKeyNameSize );
                   //
                   // Write the KeyName size + 1 for null termination
@@ -1994,7 +1982,7 @@ namespace Calranex.CtiOs.Cil
                   if ( 0 > ( iOverallByteCount = rSerialize.WriteUShort( iKeyNameSize+1 ) ) )
                   {
                      LOG( LOGIC, "Arguments(" + GetHashCode() +
-                                 ").Pack2, failed to write KeyName size of Arg[" + (iLoopLimitOuterArgLoop+1) +
+                                 ").Pack2, failed to write KeyName size of Arg[" + (iArgsWritten+1) +
                                  "], Key: \"" + keyName + "\"" );
                      return iOverallByteCount;
                   }
@@ -2002,11 +1990,11 @@ namespace Calranex.CtiOs.Cil
                   //
                   // Write the KeyName
                   //
-                  LOG( LOGIC, "Pack2, writing Arg[" + (iLoopLimitOuterArgLoop+1) +
+                  LOG( LOGIC, "Pack2, writing Arg[" + (iArgsWritten+1) +
                               "], Key: \"" + keyName + "\"" );
                   if ( 0 > ( iOverallByteCount = rSerialize.Write( SupportClass.ToByteArray( keyName ), iKeyNameSize ) ) )
                   {
-                     LOG( CRIT, "Pack2, failed to write KeyName of Arg[" + (iLoopLimitOuterArgLoop+1) +
+                     LOG( CRIT, "Pack2, failed to write KeyName of Arg[" + (iArgsWritten+1) +
                                 "], Key: \"" + keyName + "\"" );
                      return iOverallByteCount;
                   }
@@ -2024,12 +2012,12 @@ namespace Calranex.CtiOs.Cil
                   //
                   if ( 0 > ( iOverallByteCount = ArgPackager.Pack2( rSerialize, pArg ) ) )
                   {
-                     LOG( CRIT, "Pack2, failed to Pack Arg[" + (iLoopLimitOuterArgLoop+1) +
+                     LOG( CRIT, "Pack2, failed to Pack Arg[" + (iArgsWritten+1) +
                                 "], Key: \"" + keyName + "\"" );
                      return iOverallByteCount;
                   }
 
-                  iLoopLimitOuterArgLoop++;
+                  iArgsWritten++;
                } // end while loop
             } // end try
             catch ( Exception exc )
@@ -2081,13 +2069,13 @@ namespace Calranex.CtiOs.Cil
          }
 
          int     iUnpackedArgCount    = 0;
-         int     iOverallByteCount    = 0;
+         int     iArgsRead            = 0;
          int     iNumBytesKeyName;
          Enum_CtiOs iKeyID               = Enum_CtiOs.invalidENUM_CtiOs;
          LOG( LOGIC, "Unpack, read Number of Arguments " + iNumArgs );
-         // iOverallByteCount counts entries read, not bytes; the loop also stops when the stream
+         // iArgsRead counts entries read, not bytes; the loop also stops when the stream
          // runs dry before the count is reached.
-         while ( rSerialize.GetLength() > 0 && iNumArgs > 0 && iOverallByteCount < iNumArgs )
+         while ( rSerialize.GetLength() > 0 && iNumArgs > 0 && iArgsRead < iNumArgs )
          {
             //
             // Get the KeyName Size for this Arg object
@@ -2101,7 +2089,7 @@ namespace Calranex.CtiOs.Cil
                LOG( CRIT, "Unpack, failed to read Key Length from Serialize object due to: " + exc.Message );
                return -1;
             }
-            LOG( LOGIC, "Unpack, read Arg[" + iOverallByteCount + "] Key Size " + iNumBytesKeyName );
+            LOG( LOGIC, "Unpack, read Arg[" + iArgsRead + "] Key Size " + iNumBytesKeyName );
 
             //
             // If keyname size is 0xFFFF,
@@ -2121,14 +2109,14 @@ namespace Calranex.CtiOs.Cil
                   LOG( CRIT, "Unpack2: Failed to read Key number from Serialize object due to:" + exc.Message );
                   return -1;
                }
-               LOG( LOGIC, "Unpack2, read Arg[" + iOverallByteCount +
+               LOG( LOGIC, "Unpack2, read Arg[" + iArgsRead +
                            "] Key \"" + CtiOs_KeyStringMap.GetKeyName( iKeyID ) + "\"" );
 
                // Extract the Arg
                Arg pArg = ArgPackager.Unpack2( rSerialize );
                // An entry whose Arg fails to unpack still counts as read but is not added, so the
                // result can be lower than the count in the stream.
-               iOverallByteCount++;
+               iArgsRead++;
                if ( pArg != null )
                {
                   //Add the Key/Arg pair to our Arguments object
@@ -2164,11 +2152,11 @@ namespace Calranex.CtiOs.Cil
                   LOG( CRIT, "Unpack2: failed to read KeyName from Serialize object due to: " + exc.Message );
                   return -1;
                }
-               LOG( LOGIC, "Unpack2, read Arg[" + iOverallByteCount + "] Key \"" + strKey + "\"" );
+               LOG( LOGIC, "Unpack2, read Arg[" + iArgsRead + "] Key \"" + strKey + "\"" );
 
                // Extract the Arg
                Arg pArg = ArgPackager.Unpack2( rSerialize );
-               iOverallByteCount++;
+               iArgsRead++;
                if ( pArg != null )
                {
                   //Add the Key/Arg pair to our Arguments object
@@ -2207,18 +2195,18 @@ namespace Calranex.CtiOs.Cil
       {
          // Format is "(key:value key:value)"; keys that cannot be read are skipped, so the spacing
          // can be uneven.
-         int NumEleements  = NumElements();
+         int iNumElements  = NumElements();
          string pKey="";
          StringBuilder outStr = new StringBuilder(256);
          outStr.Append("(");
-         for (int i = 1; i <= NumEleements; i++)
+         for (int i = 1; i <= iNumElements; i++)
          {
             try
             {
                if( GetElementKey(i,out pKey) )
                {
                   outStr.Append(DumpArg(pKey));
-                  if ( i < NumEleements )
+                  if ( i < iNumElements )
                   {
                      outStr.Append(' ');
                   }
@@ -2422,7 +2410,7 @@ namespace Calranex.CtiOs.Cil
         public override string ToString()
         {
            // The same text as DumpArgs, so ToString has the same cost as DumpArgs.
-           return DumpArgs().ToString();
+           return DumpArgs();
         }
     } // Arguments class
 }
