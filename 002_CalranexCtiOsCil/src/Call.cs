@@ -23,7 +23,7 @@ namespace Calranex.CtiOs.Cil
 			LOG(TraceLevel.METHOD_LOW, "Call()");
 
 			//object type
-			SetValue(Keywords.Enum_CtiOs.S_OBJECTTYPE, 3);
+			SetValue(Keywords.Enum_CtiOs.S_OBJECTTYPE, (int) ClassID.eCallClassId);
 		}		// Default telephone Constructor
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace Calranex.CtiOs.Cil
 			SetValue(Keywords.Enum_CtiOs.S_CALLEDPARTIES, new Arguments());
 
 			//object type
-			SetValue(Keywords.Enum_CtiOs.S_OBJECTTYPE, 3);
+			SetValue(Keywords.Enum_CtiOs.S_OBJECTTYPE, (int) ClassID.eCallClassId);
 
 			SetValue(Keywords.Enum_CtiOs.S_CALLID, 0);
 			SetValue(Keywords.Enum_CtiOs.S_CONNECTIONCALLID, 0);
@@ -103,7 +103,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			// Call object id
-			args.SetValue(Keywords.Enum_CtiOs.S_OBJECTTYPE, 3);
+			args.SetValue(Keywords.Enum_CtiOs.S_OBJECTTYPE, (int) ClassID.eCallClassId);
 
 			string uniqueID;
 			// Without a unique object ID the request is never sent. This check runs after the
@@ -154,7 +154,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eAnswerCallRequest, args, "Answer", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(42, args);
+			CilError err = MakeRequest((int) EventID.eAnswerCallRequest, args);
 
 			return ReportError(err);
 		}		// Answer
@@ -172,7 +172,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eClearCallRequest, args, "Clear", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(44, args);
+			CilError err = MakeRequest((int) EventID.eClearCallRequest, args);
 
 			ReportError(err);
 			return err;
@@ -187,7 +187,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eClearConnectionRequest, args, "ClearConnection", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(46, args);
+			CilError err = MakeRequest((int) EventID.eClearConnectionRequest, args);
 
 			ReportError(err);
 			return err;
@@ -202,7 +202,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eHoldCallRequest, args, "Hold", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(54, args);
+			CilError err = MakeRequest((int) EventID.eHoldCallRequest, args);
 
 			return ReportError(err);
 		}		// Hold
@@ -216,7 +216,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eRetrieveCallRequest, args, "Retrieve", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(62, args);
+			CilError err = MakeRequest((int) EventID.eRetrieveCallRequest, args);
 
 			return ReportError(err);
 		}		// Retrieve
@@ -240,8 +240,7 @@ namespace Calranex.CtiOs.Cil
 			// For example, i = 0 gives the key "CallVariable1" and i = 9 gives "CallVariable10".
 			for(int i = 0; i < 10; i++)
 			{
-				string s = Convert.ToString((i + 1));
-				string tmp = "CallVariable" + s;
+				string tmp = "CallVariable" + Convert.ToString(i + 1);
 
 				Arg arg;
 				bool ok = GetValue(tmp, out arg);
@@ -252,10 +251,10 @@ namespace Calranex.CtiOs.Cil
 			}
 			// The call data entry is added only when the call holds one. Otherwise the key is
 			// absent from the result.
-			Arg arg7;
-			bool ok7 = GetValue(Keywords.Enum_CtiOs.S_CALLDATA, out arg7);
-			if(ok7)
-				args.SetValue(Keywords.Enum_CtiOs.S_CALLDATA, arg7);
+			Arg callData;
+			bool hasCallData = GetValue(Keywords.Enum_CtiOs.S_CALLDATA, out callData);
+			if(hasCallData)
+				args.SetValue(Keywords.Enum_CtiOs.S_CALLDATA, callData);
 			return args;
 		}		// GetCallData
 
@@ -328,7 +327,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eSetCallDataRequest, args, "SetCallData", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(26, args);
+			CilError err = MakeRequest((int) EventID.eSetCallDataRequest, args);
 
 			ReportError(err);
 			return err;
@@ -343,7 +342,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eDeflectCallRequest, args, "Deflect", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(52, args);
+			CilError err = MakeRequest((int) EventID.eDeflectCallRequest, args);
 
 			return ReportError(err);
 		}		// Deflect
@@ -357,7 +356,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eAlternateCallRequest, args, "Alternate", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(40, args);
+			CilError err = MakeRequest((int) EventID.eAlternateCallRequest, args);
 
 			return ReportError(err);
 		}		// Alternate
@@ -371,7 +370,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eReconnectCallRequest, args, "Reconnect", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(60, args);
+			CilError err = MakeRequest((int) EventID.eReconnectCallRequest, args);
 
 			return ReportError(err);
 		}		// Reconnect
@@ -398,7 +397,7 @@ namespace Calranex.CtiOs.Cil
 				TraceObjectEventArgs(EventID.eConsultationCallRequest, args, "MakeConsultCall", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
 
 
-			err = MakeRequest(50, args);
+			err = MakeRequest((int) EventID.eConsultationCallRequest, args);
 
 			return ReportError(err);
 		}		// MakeConsultCall
@@ -412,7 +411,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eTransferCallRequest, args, "Transfer", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(64, args);
+			CilError err = MakeRequest((int) EventID.eTransferCallRequest, args);
 
 			return ReportError(err);
 		}		// Transfer
@@ -426,7 +425,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eConferenceCallRequest, args, "Conference", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(48, args);
+			CilError err = MakeRequest((int) EventID.eConferenceCallRequest, args);
 
 			return ReportError(err);
 		}		// Conference
@@ -440,7 +439,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eSingleStepTransferRequest, args, "SingleStepTransfer", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(268435463, args);
+			CilError err = MakeRequest((int) EventID.eSingleStepTransferRequest, args);
 
 			return ReportError(err);
 		}		// SingleStepTransfer
@@ -454,7 +453,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eSingleStepConferenceRequest, args, "SingleStepConference", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(268435464, args);
+			CilError err = MakeRequest((int) EventID.eSingleStepConferenceRequest, args);
 
 			return ReportError(err);
 		}		// SingleStepConference
@@ -468,7 +467,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eSnapshotCallRequest, args, "Snapshot", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(82, args);
+			CilError err = MakeRequest((int) EventID.eSnapshotCallRequest, args);
 
 			return ReportError(err);
 		}		// Snapshot
@@ -482,7 +481,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eSendDTMFRequest, args, "SendDTMFSignal", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(91, args);
+			CilError err = MakeRequest((int) EventID.eSendDTMFRequest, args);
 
 			return ReportError(err);
 		}		// SendDTMFSignal
@@ -496,7 +495,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eStartRecordingRequest, args, "StartRecord", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(147, args);
+			CilError err = MakeRequest((int) EventID.eStartRecordingRequest, args);
 
 			return ReportError(err);
 		}		// StartRecord
@@ -510,7 +509,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			TraceObjectEventArgs(EventID.eStopRecordingRequest, args, "StopRecord", TraceLevel.EVT_HI, TraceLevel.EVT_HI_PARM);
-			CilError err = MakeRequest(149, args);
+			CilError err = MakeRequest((int) EventID.eStopRecordingRequest, args);
 
 			return ReportError(err);
 		}		// StopRecord
@@ -540,7 +539,7 @@ namespace Calranex.CtiOs.Cil
 				if(eventArgs.rArgs == null)
 				{
 					LOGBYID(TraceLevel.HI, "OnEvent, Failed to create Arguments object");
-					ReportError(-108);
+					ReportError((int) CilError.E_CTIOS_ARGUMENT_ALLOCATION_FAILED);
 					return;
 				}
 			}

@@ -39,7 +39,7 @@ namespace Calranex.CtiOs.Cil
                 if (eventArgs == null)
                 {
                     LOGBYID(TraceLevel.HI, "OnEvent<SessionManager object>: Event came with NO Data, will NOT be processed.");
-                    ReportError(0);
+                    ReportError((int) CilError.CIL_FAIL);
                     return;
                 }
                 LOG(AVG, "SessionManager::OnEvent( " + ((EventID) eventArgs.iEventID) + " )");
