@@ -50,25 +50,25 @@ namespace Calranex.CtiOs.Cil
 		private const int			eSessConnected = 3;
 
 		// Request and event identifiers
-		private const int			eLoginDevReq = 268435459;
-		private const int			eDeskSettingDLReq = 268435460;
-		private const int			eAgentLoginReq = 268435465;
-		private const int			eAgentLogoutReq = 268435467;
-		private const int			eMonRequestedStats = 268435469;
-		private const int			eMonRequestedCancel = 268435471;
-		private const int			eSnapshotReq = 38;
-		private const int			eLogToServerReq = 536870946;
-		private const int			eIdentifyClientReq = 536870948;
-		private const int			eStartMonitorReq = 536870914;
-		private const int			eNegotiateEncReq = 536870919;
-		private const int			eMonPeripheralSnapshotReq = 536871025;
-		private const int			eMonPeripheralSnapshotATSReq = 536871027;
-		private const int			eCallEndEventID = 24;
+		private const int			eSetSessionModeRequest = (int) EventID.eSetSessionModeRequest;
+		private const int			eGlobalSettingsDownloadRequest = (int) EventID.eGlobalSettingsDownloadRequest;
+		private const int			eGetAllSupervisedAgentsRequest = (int) EventID.eGetAllSupervisedAgentsRequest;
+		private const int			eMonitorAllAgentTeamsRequest = (int) EventID.eMonitorAllAgentTeamsRequest;
+		private const int			eEnableSkillGroupStatisticsRequest = (int) EventID.eEnableSkillGroupStatisticsRequest;
+		private const int			eDisableSkillGroupStatisticsRequest = (int) EventID.eDisableSkillGroupStatisticsRequest;
+		private const int			eSetAgentStateRequest = (int) EventID.eSetAgentStateRequest;
+		private const int			eLogToServerRequest = (int) EventID.eLogToServerRequest;
+		private const int			eIdentifyClientRequest = (int) EventID.eIdentifyClientRequest;
+		private const int			eOnConnectionClosed = (int) EventID.eOnConnectionClosed;
+		private const int			eOnHeartbeat = (int) EventID.eOnHeartbeat;
+		private const int			eOnNewAgentStatisticsEvent = (int) EventID.eOnNewAgentStatisticsEvent;
+		private const int			eOnNewSkillGroupStatisticsEvent = (int) EventID.eOnNewSkillGroupStatisticsEvent;
+		private const int			eCallEndEventID = (int) EventID.eCallEndEvent;
 
-		private const int			eSystemEventFailureCode = 10;
+		private const int			eSystemEventFailureCode = (int) FailureCode.eServerConnectionStatus;
 		private const int			eConnectionStatusOnline = 1;
-		private const int			eAgentDesktop = 0;
-		private const int			eSupervisorDesktop = 1;
+		private const int			eAgentDesktop = (int) DesktopType.eAgentDesktop;
+		private const int			eSupervisorDesktop = (int) DesktopType.eSupervisorDesktop;
 		private const TraceLevel	eHeartbeatTraceLevel = (TraceLevel)(-2147483584);
 		#endregion
 	
@@ -128,7 +128,7 @@ namespace Calranex.CtiOs.Cil
 				SetValue(Enum_CtiOs.CTIOS_CURRENTSERVER,"");
 				SetValue(Enum_CtiOs.CTIOS_CURRENTPORT,m_iActivePort);
 				SetValue(Enum_CtiOs.CTIOS_SESSIONSTATE,0);
-				SetValue(Enum_CtiOs.CTIOS_CONNECTIONMODE,0);
+				SetValue(Enum_CtiOs.CTIOS_CONNECTIONMODE,(int)SessionMode.eSessionModeNotSet);
 				SetValue(Enum_CtiOs.CTIOS_ACTIVESERVER,"");
 				SetValue(Enum_CtiOs.CTIOS_ACTIVEPORT,m_iActivePort);
 
@@ -162,40 +162,40 @@ namespace Calranex.CtiOs.Cil
 				Arguments i_ArrayAgent = null;
 				if (  (i_ArrayAgent = new Arguments()) == null ) {	LOG( TraceLevel.CRIT, "CtiOsSession, Failed to create Arguments for property \"Agents\"");}
 				SetValue(Enum_CtiOs.CTIOS_AGENTS, i_ArrayAgent);
-				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_AGENTS, (Arg)i_ArrayAgent);
+				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_AGENTS, i_ArrayAgent);
 
 				/*  CALLS  */
 				Arguments i_ArrayCall = null;
 				if (  (i_ArrayCall = new Arguments()) == null ) {	LOG( TraceLevel.CRIT, "CtiOsSession, Failed to create Arguments for property \"Calls\"");}
 				SetValue(Enum_CtiOs.CTIOS_CALLS, i_ArrayCall);
-				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_CALLS, (Arg)i_ArrayCall);
+				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_CALLS, i_ArrayCall);
 				
 
 				/*  SKILLGROUPS  */
 				Arguments i_ArraySkillGroup = null;
 				if (  (i_ArraySkillGroup = new Arguments()) == null ) {LOG( TraceLevel.CRIT, "CtiOsSession, Failed to create Arguments for property \"SkillGroups\"");}
 				SetValue(Enum_CtiOs.CTIOS_SKILLGROUPS, i_ArraySkillGroup);
-				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_SKILLGROUPS, (Arg)i_ArraySkillGroup);
+				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_SKILLGROUPS, i_ArraySkillGroup);
 
 
 				/*   WAITOBJECTS */
 				Arguments i_ArrayWaitObj = null;
 				if (  (i_ArrayWaitObj = new Arguments()) == null ) {	LOG( TraceLevel.CRIT, "CtiOsSession, Failed to create Arguments for property \"WaitObjects\"");}
 				SetValue(Enum_CtiOs.CTIOS_WAITOBJECTS, i_ArrayWaitObj);
-				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_WAITOBJECTS, (Arg)i_ArrayWaitObj);
+				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_WAITOBJECTS, i_ArrayWaitObj);
 				
 				/*   DESKTOPSETTINGS */
 				Arguments i_DeskSettings = null;
 				if (  (i_DeskSettings = new Arguments()) == null )
 				{	LOG( TraceLevel.CRIT, "CtiOsSession, Failed to create Arguments for property \"DesktopSettings\"");}
 				SetValue(Enum_CtiOs.CTIOS_DESKTOPSETTINGS, i_DeskSettings);
-				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_DESKTOPSETTINGS, (Arg)i_DeskSettings);
+				m_rArrayAllRef.SetValue(Enum_CtiOs.CTIOS_DESKTOPSETTINGS, i_DeskSettings);
 			}
 			catch(Exception ex)
 			{
 				LOG( TraceLevel.CRIT, "CtiOsSession, Caught exception: " + Utility_Methods.GetExceptionDetails(ex));
 				// A failure while building the session ends the whole process with exit code -105.
-				Environment.Exit(-105);
+				Environment.Exit((int) CilError.E_CTIOS_UNEXPECTED);
 			}
 		}
 		#endregion
@@ -335,26 +335,26 @@ namespace Calranex.CtiOs.Cil
 					m_sActiveServer = m_sActiveServer != null ? m_sActiveServer : "";
                 
 				if(GetValueInt(Enum_CtiOs.CTIOS_CTIOSPORT_A, out i))
-					m_iActivePort = i < Int32.MaxValue ? (int)i : 0;
+					m_iActivePort = i < Int32.MaxValue ? i : 0;
 
 				if(GetValueString(Enum_CtiOs.CTIOS_CTIOSHOST_B, out m_sSecondaryServer))
 					m_sSecondaryServer = m_sSecondaryServer != null ? m_sSecondaryServer : "";
                 
 				if(GetValueInt(Enum_CtiOs.CTIOS_CTIOSPORT_B, out i))
-					m_iSecondaryPort = i < Int32.MaxValue ? (int)i : 0;
+					m_iSecondaryPort = i < Int32.MaxValue ? i : 0;
 
 				if(GetValueInt(Enum_CtiOs.CTIOS_HEARTBEAT, out i))
-					m_iInterval = i > 0 ? (1000 * (int)i) : 0;
+					m_iInterval = i > 0 ? (1000 * i) : 0;
 				else
 					m_iInterval = 0;
 
 				if(GetValueInt(Enum_CtiOs.CTIOS_RETRYLIMIT, out i))
-					m_iRetrys = i >= 0	? (int) i : 0;
+					m_iRetrys = i >= 0	? i : 0;
 				else
 					m_iRetrys = 0;
 
 				if(GetValueInt(Enum_CtiOs.CTIOS_TIMEOUT, out i))
-					m_iTimeout = i > 0	? (1000 * (int) i) : 10000;
+					m_iTimeout = i > 0	? (1000 * i) : 10000;
 				else
 					m_iTimeout = 0;
 
@@ -625,7 +625,7 @@ namespace Calranex.CtiOs.Cil
 						i_ArgsToSend.SetValue(Enum_CtiOs.CTIOS_OBJECTID, i_szKey);
 						i_ArgsToSend.SetValue(Enum_CtiOs.CTIOS_CLIENTTYPE, 4);
 
-						int i_RequestID = bOnOff ? eMonRequestedStats : eMonRequestedCancel;
+						int i_RequestID = bOnOff ? eEnableSkillGroupStatisticsRequest : eDisableSkillGroupStatisticsRequest;
 							
 						return MakeRequest(i_RequestID, i_ArgsToSend);
 					}
@@ -706,8 +706,7 @@ namespace Calranex.CtiOs.Cil
         // Method: CreateWaitObject()
 		public virtual WaitObject CreateWaitObject(Arguments rObjParam)
 		{
-			String szClassName = "WaitObject";
-			return (WaitObject) m_ObjManager.CreateObject(szClassName, rObjParam);
+			return (WaitObject) m_ObjManager.CreateObject("WaitObject", rObjParam);
 
 		}
         
@@ -752,7 +751,7 @@ namespace Calranex.CtiOs.Cil
 			if(m_log.IsTraceMaskEnabled((int)TraceLevel.EVT_HI_PARM))
 				LOG(TraceLevel.EVT_HI_PARM, "LogToServer(" + rArgs.DumpArgs() + ")");
 
-			return MakeRequest(eLogToServerReq, rArgs);
+			return MakeRequest(eLogToServerRequest, rArgs);
 
 		}
 		
@@ -780,7 +779,7 @@ namespace Calranex.CtiOs.Cil
 			}
 
 			// While all events are blocked, only these requests are allowed.
-			if	(GetObjectManager().GetBlockAllEvents() && iRequestId != eAgentLoginReq && iRequestId != eAgentLogoutReq && iRequestId != eLoginDevReq && iRequestId != eSnapshotReq && iRequestId != eIdentifyClientReq)
+			if	(GetObjectManager().GetBlockAllEvents() && iRequestId != eGetAllSupervisedAgentsRequest && iRequestId != eMonitorAllAgentTeamsRequest && iRequestId != eSetSessionModeRequest && iRequestId != eSetAgentStateRequest && iRequestId != eIdentifyClientRequest)
 			{
 				LOG(TraceLevel.WARN,"CCtiOsSession::MakeRequest(), requestId " + (EventID)iRequestId + " is blocked.");
 				return ReportError(CilError.CIL_FAIL);
@@ -788,7 +787,7 @@ namespace Calranex.CtiOs.Cil
 
 			// Desktop-settings and identify-client requests are always stamped with the server API
 			// version "7.1".
-			if ( iRequestId == eDeskSettingDLReq || iRequestId == eIdentifyClientReq )
+			if ( iRequestId == eGlobalSettingsDownloadRequest || iRequestId == eIdentifyClientRequest )
 				rArgs.SetValue(Enum_CtiOs.CTIOS_SERVERAPIVERSION, "7.1");
 
 			if(m_Service != null)
@@ -845,7 +844,7 @@ namespace Calranex.CtiOs.Cil
                         m_bDownLoadInProgress = true;
                         i_ArgsToSend.SetValue(Enum_CtiOs.CTIOS_DESKTOPTYPE, iDesktop);
                         // Argument should also contain desktop type
-                        return MakeRequest(eDeskSettingDLReq, i_ArgsToSend);
+                        return MakeRequest(eGlobalSettingsDownloadRequest, i_ArgsToSend);
                     
                     default:
                     {
@@ -933,7 +932,7 @@ namespace Calranex.CtiOs.Cil
 				
 			if((int)SessionMode.eSessionModeAgent == i_SessState)
 			{
-				const string sConst1 = "Event1";
+				const string sEventKey = "Event1";
 
 				Agent i_CurAgent = GetAgent();
 
@@ -960,7 +959,7 @@ namespace Calranex.CtiOs.Cil
 						LOG(TraceLevel.CRIT,"SetAgent, Failed to create Arguments object.");
 						return CilError.E_CTIOS_ARGUMENT_ALLOCATION_FAILED;
 					}
-					i_ArgsToSend.SetValue(sConst1, 536870914);
+					i_ArgsToSend.SetValue(sEventKey, (int) EventID.eOnConnectionClosed);
 					WaitObject i_ObjWait = CreateWaitObject(i_ArgsToSend);
 					if(null == i_ObjWait)
 					{
@@ -986,7 +985,7 @@ namespace Calranex.CtiOs.Cil
 						LOG(TraceLevel.CRIT, "SetAgent, Failed to create Arguments object.");
 						return CilError.E_CTIOS_ARGUMENT_ALLOCATION_FAILED;
 					}
-					i_ArgsToSend.SetValue(sConst1, 536870913);
+					i_ArgsToSend.SetValue(sEventKey, (int) EventID.eOnConnection);
 					i_ObjWait = CreateWaitObject(i_ArgsToSend);
 					if(null == i_ObjWait)
 					{
@@ -1012,7 +1011,7 @@ namespace Calranex.CtiOs.Cil
 			if(GetValueInt(Enum_CtiOs.CTIOS_CONNECTIONMODE, out i_SessState) && i_SessState == (int)SessionMode.eSessionModeNotSet) // Not set, available, ready to accept agent.
 			{	
 				InitProperty(Enum_CtiOs.CTIOS_CONNECTIONMODE, (int)SessionMode.eSessionModeAgent);
-				InitProperty(Enum_CtiOs.CTIOS_AGENT, (CtiOsObject)NewAgent );
+				InitProperty(Enum_CtiOs.CTIOS_AGENT, NewAgent );
 
 				NewAgent.SetSession(this);
 				
@@ -1059,7 +1058,7 @@ namespace Calranex.CtiOs.Cil
 				if( ISENABLED(TraceLevel.EVT_AVG_PARM) )
 					LOG(TraceLevel.EVT_AVG_PARM, "SetAgent, " + i_Args);
 
-				ret = MakeRequest(eLoginDevReq, i_Args);
+				ret = MakeRequest(eSetSessionModeRequest, i_Args);
 			}
 			return ret;
 		}
@@ -1116,7 +1115,7 @@ namespace Calranex.CtiOs.Cil
            
 			rArgs.SetValue(Enum_CtiOs.CTIOS_CONNECTIONMODE, (int)SessionMode.eSessionModeMonitor);
         
-			return MakeRequest(eLoginDevReq, rArgs);
+			return MakeRequest(eSetSessionModeRequest, rArgs);
 		}
 
 		public virtual void FireEvent(EventType iType, EventID iEventID, Arguments rArgs)
@@ -1218,12 +1217,12 @@ namespace Calranex.CtiOs.Cil
 
 					if( !((CilRefArg)pCallArg).GetValue( out pTargetGetCall) || pTargetGetCall == null) return;
 					
-					string Id;
-					((Call)pTargetGetCall).GetValueString(Enum_CtiOs.CTIOS_OBJECTID, out Id);
-					string id;
-					((Call)pObj).GetValueString(Enum_CtiOs.CTIOS_OBJECTID, out id);
+					string szCurrentCallID;
+					((Call)pTargetGetCall).GetValueString(Enum_CtiOs.CTIOS_OBJECTID, out szCurrentCallID);
+					string szEventCallID;
+					((Call)pObj).GetValueString(Enum_CtiOs.CTIOS_OBJECTID, out szEventCallID);
 
-					if(Id != id)
+					if(szCurrentCallID != szEventCallID)
 						return; // if not the current call, enablement change is not of interest for us.
 				}
 				
@@ -1285,16 +1284,16 @@ namespace Calranex.CtiOs.Cil
 			TraceLevel iTLHigh = TraceLevel.LOW;
 			TraceLevel iTLLow = TraceLevel.METHOD_LOW;
 
-			// Trace levels depend on the event. Encryption negotiation is traced low, peripheral
-			// snapshots are traced average and all other events are traced high. Events marked as
+			// Trace levels depend on the event. Heartbeats are traced low, agent and skill-group
+			// statistics are traced average and all other events are traced high. Events marked as
 			// monitored have their argument dump raised to average.
-			if(eNegotiateEncReq == eventArgs.iEventID)
+			if(eOnHeartbeat == eventArgs.iEventID)
 			{
 				iTLHigh = TraceLevel.METHOD_LOW;
 				iTLLow  = TraceLevel.LOW;
 			}
-			else if(eMonPeripheralSnapshotReq == eventArgs.iEventID ||
-				eMonPeripheralSnapshotATSReq == eventArgs.iEventID )
+			else if(eOnNewAgentStatisticsEvent == eventArgs.iEventID ||
+				eOnNewSkillGroupStatisticsEvent == eventArgs.iEventID )
 			{	
 				iTLHigh = TraceLevel.METHOD_AVG;
 				iTLLow  = TraceLevel.AVG;
@@ -1324,8 +1323,8 @@ namespace Calranex.CtiOs.Cil
 			if ( ISENABLED(iTLLow) )
 				LOG(iTLLow, "OnEvent, " + eventArgs.rArgs.DumpArgs());
 
-			//Do not forward events if events are disabled, except for the start monitor reply
-			if(! m_bEventsEnabled && (eStartMonitorReq != eventArgs.iEventID ))
+			//Do not forward events if events are disabled, except for the connection-closed event
+			if(! m_bEventsEnabled && (eOnConnectionClosed != eventArgs.iEventID ))
 			{
 				LOG(TraceLevel.METHOD_HI, "OnEvent(Events disabled -  " + (EventID)eventArgs.iEventID + " not handled.");
 				return;
@@ -1442,7 +1441,7 @@ namespace Calranex.CtiOs.Cil
 			{
 				// A port of 0 or Int32.MaxValue is treated as unknown and does not overwrite
 				// CTIOS_CURRENTPORT.
-				case 0x7fffffff:	break;					// INT_MAX
+				case Int32.MaxValue:	break;					// INT_MAX
 				case 0x0:			break;					// Do nothing.
 				default:
 					InitProperty(Enum_CtiOs.CTIOS_CURRENTPORT, iCurrentPort);
@@ -1595,16 +1594,16 @@ namespace Calranex.CtiOs.Cil
 				m_iFailoverBitmask = SystemStatus.FAILOVER_SYS_ALL_OFFLINE;
 
 				// The values are forwarded only when present. CTIOS_LASTERROR is always set.
-				bool bEventTime = rArgs.GetValueInt(Enum_CtiOs.CTIOS_EVENTTIME, out int m_iEventTime);
+				bool bEventTime = rArgs.GetValueInt(Enum_CtiOs.CTIOS_EVENTTIME, out int iEventTime);
 
 				bool bFailedServer = rArgs.GetValueString(Enum_CtiOs.CTIOS_FAILEDSERVER, out string sFailedServer);
 
 				bool bReasonCode = rArgs.GetValueString(Enum_CtiOs.CTIOS_REJECTIONCODE, out string sReasonCode);
 
-				LOG(TraceLevel.EVT_MED, "OnConnectionFailure()\r\n\tEventTime --------[" + m_iEventTime + "]\r\n\tFailedServer -----[" + sFailedServer + "]\r\n\tReasonCode -------[" + sReasonCode + "]");
+				LOG(TraceLevel.EVT_MED, "OnConnectionFailure()\r\n\tEventTime --------[" + iEventTime + "]\r\n\tFailedServer -----[" + sFailedServer + "]\r\n\tReasonCode -------[" + sReasonCode + "]");
 
 				if(bEventTime)
-					i_rArgsToSend.SetValue(Enum_CtiOs.CTIOS_EVENTTIME	, m_iEventTime);
+					i_rArgsToSend.SetValue(Enum_CtiOs.CTIOS_EVENTTIME	, iEventTime);
 		
 				if(bFailedServer)
 					i_rArgsToSend.SetValue(Enum_CtiOs.CTIOS_FAILEDSERVER, sFailedServer);
@@ -1964,21 +1963,21 @@ namespace Calranex.CtiOs.Cil
 
 				rArgs.GetValueArray(Enum_CtiOs.CTIOS_CALLDATALIST, out i_vect );
 
-				Arg Arrrrrrgh;
-				if(GetValue(Enum_CtiOs.CTIOS_CALLS, out Arrrrrrgh ))
+				Arg pCalls;
+				if(GetValue(Enum_CtiOs.CTIOS_CALLS, out pCalls ))
 				{
-					int Engadget = 0;
+					int iNumServerCalls = 0;
 					//on system restart case, server doesn't send latest call information
-					if( i_vect != null ) Engadget = i_vect.NumElements();
+					if( i_vect != null ) iNumServerCalls = i_vect.NumElements();
 
 					string key; CtiOsObject i_pCallCtiOsObj; Call i_pCall;
 
-					if(Engadget == 0)
+					if(iNumServerCalls == 0)
 					{
 	
-						for(int i=1; i <= ((Arguments)Arrrrrrgh).NumElements() ; i++ )
+						for(int i=1; i <= ((Arguments)pCalls).NumElements() ; i++ )
 						{
-							if(((Arguments)Arrrrrrgh).GetElementKey(i, out key))
+							if(((Arguments)pCalls).GetElementKey(i, out key))
 							{
 								GetObjectFromObjectID(key, out i_pCallCtiOsObj);
 								i_pCall = (Call)i_pCallCtiOsObj;
@@ -1990,9 +1989,9 @@ namespace Calranex.CtiOs.Cil
 					}
 					else
 					{	
-						for(int i=1; i <= ((Arguments)Arrrrrrgh).NumElements() ; ++i )
+						for(int i=1; i <= ((Arguments)pCalls).NumElements() ; ++i )
 						{
-							if(((Arguments)Arrrrrrgh).GetElementKey(i, out key))
+							if(((Arguments)pCalls).GetElementKey(i, out key))
 							{
 								GetObjectFromObjectID(key, out i_pCallCtiOsObj);
 								i_pCall = (Call)i_pCallCtiOsObj;
@@ -2206,7 +2205,7 @@ namespace Calranex.CtiOs.Cil
 
 			// Setting the call that is already current is refused, and this includes null when no
 			// call is current.
-			if((object)rCall == (object)GetCurrentCall())
+			if(rCall == GetCurrentCall())
 				return ReportError( CilError.E_CTIOS_CALL_ALREADY_CURRENT_IN_SESSION );
 
 			if(rCall != null && !IsValidCall(rCall)) 
@@ -2219,7 +2218,7 @@ namespace Calranex.CtiOs.Cil
 			else
             { LOG(TraceLevel.CRIT, "SetCurrentCall, Setting current call to null."); }
 
-			InitProperty(Enum_CtiOs.CTIOS_CALL, (CtiOsObject)rCall);
+			InitProperty(Enum_CtiOs.CTIOS_CALL, rCall);
 
 			Arguments i_rArgsToSend = new Arguments();
 			if(i_rArgsToSend == null){ LOG(TraceLevel.CRIT, "SetCurrentCall, Failed to create Arguments object"); return ReportError( CilError.E_CTIOS_ARGUMENT_ALLOCATION_FAILED );}
@@ -2574,11 +2573,11 @@ namespace Calranex.CtiOs.Cil
 		
 		protected internal virtual void AgentAutoLogin()
 		{
-			Arg @object;
-			if(!GetValue(Enum_CtiOs.CTIOS_AGENT, out @object) || @object == null) return;
+			Arg pAgent;
+			if(!GetValue(Enum_CtiOs.CTIOS_AGENT, out pAgent) || pAgent == null) return;
 
 			CtiOsObject i_pCtiOsObj;
-			if(!((CilRefArg)@object).GetValue(out i_pCtiOsObj) || i_pCtiOsObj == null) return;
+			if(!((CilRefArg)pAgent).GetValue(out i_pCtiOsObj) || i_pCtiOsObj == null) return;
 
 			Arguments rData = new Arguments();
 			if(rData == null){ LOG(TraceLevel.CRIT, "AgentAutoLogin, Failed to create Arguments object"); return; }
@@ -2589,13 +2588,13 @@ namespace Calranex.CtiOs.Cil
 		
 		protected internal virtual void TriggerTeamDownLoad()
 		{
-			Arg @object;
-			if( !GetValue(Enum_CtiOs.CTIOS_AGENT, out @object) || @object == null) return ;
+			Arg pAgent;
+			if( !GetValue(Enum_CtiOs.CTIOS_AGENT, out pAgent) || pAgent == null) return ;
 
 			// Returns without action when there is no current agent. Everything below applies only
 			// to supervisors.
 			CtiOsObject i_pCtiOsObj;
-			if(!((CilRefArg)@object).GetValue(out i_pCtiOsObj) || i_pCtiOsObj == null) return;
+			if(!((CilRefArg)pAgent).GetValue(out i_pCtiOsObj) || i_pCtiOsObj == null) return;
 
 			if(IsSupervisor())
 			{
@@ -2664,11 +2663,11 @@ namespace Calranex.CtiOs.Cil
 		
 		protected internal virtual void MarkAsWaitingForRecovery()
 		{
-			Arg @object;
-			if(!GetValue(Enum_CtiOs.CTIOS_AGENT, out @object) || @object == null) return;
+			Arg pAgent;
+			if(!GetValue(Enum_CtiOs.CTIOS_AGENT, out pAgent) || pAgent == null) return;
 
 			CtiOsObject i_pCtiOsObj;
-			if(!((CilRefArg)@object).GetValue(out i_pCtiOsObj) || i_pCtiOsObj == null) return;
+			if(!((CilRefArg)pAgent).GetValue(out i_pCtiOsObj) || i_pCtiOsObj == null) return;
 
 			((Agent)i_pCtiOsObj).SetValue(Enum_CtiOs.CTIOS_AUTOLOGIN, true);
 		}
@@ -2681,18 +2680,18 @@ namespace Calranex.CtiOs.Cil
 		{
 			if(IsAutoLoginEnabled())
 			{
-				int ourIntValue;
-				if(!rArgs.GetValueInt(Enum_CtiOs.CTIOS_FAILURECODE, out ourIntValue))
+				int iFailureCode;
+				if(!rArgs.GetValueInt(Enum_CtiOs.CTIOS_FAILURECODE, out iFailureCode))
 					return false;
 
-				if(eSystemEventFailureCode == ourIntValue)
+				if(eSystemEventFailureCode == iFailureCode)
 				{
-					short ourShortValue;
+					short nSystemEventID;
 					// The system event id is read here as a short, unlike the int reads elsewhere.
-					if(!rArgs.GetValueShort(Enum_CtiOs.CTIOS_SYSTEMEVENTID, out ourShortValue))
+					if(!rArgs.GetValueShort(Enum_CtiOs.CTIOS_SYSTEMEVENTID, out nSystemEventID))
 						return false;
 
-					switch((SystemEvent)ourShortValue)
+					switch((SystemEvent)nSystemEventID)
 					{
 						case SystemEvent.eSysPeripheralGatewayOffline:
 						case SystemEvent.eSysPeripheralOffline:
@@ -2765,7 +2764,7 @@ namespace Calranex.CtiOs.Cil
 			rData.SetValue(Enum_CtiOs.CTIOS_CLIENTNAME, i_ClientName);
 			rData.SetValue(Enum_CtiOs.CTIOS_CLIENTSIGNATURE, "");
 
-			return MakeRequest(eIdentifyClientReq, rData);
+			return MakeRequest(eIdentifyClientRequest, rData);
 		}
 	}
 
