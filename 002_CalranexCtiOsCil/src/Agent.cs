@@ -174,7 +174,7 @@ namespace Calranex.CtiOs.Cil
                 // gives the object a new CILREFID.
                 string uniqueId = "agent." + m_localKey++;
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_CILREFID, uniqueId);
-                this.SetValue(Keywords.Enum_CtiOs.CTIOS_CLASSIDENTIFIER, 1);         // agent
+                this.SetValue(Keywords.Enum_CtiOs.CTIOS_CLASSIDENTIFIER, (int)ClassID.eAgentClassId);
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_ISSUPERVISOR, 0);
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_AGENTID, "");
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_AGENT, "");
@@ -183,13 +183,13 @@ namespace Calranex.CtiOs.Cil
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_AGENTINSTRUMENT, "");
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_RASDEVICEID, "");
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_CALLROUTINGMODE, 0);      // Normal mode
-                this.SetValue(Keywords.Enum_CtiOs.CTIOS_AGENTSTATE, 9);           // eUnknown
+                this.SetValue(Keywords.Enum_CtiOs.CTIOS_AGENTSTATE, (int)AgentState.eUnknown);
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_CLIENTCORRELATIONID, new Arguments());
                 // Clears the last error so the fresh object reports no failure before any request
                 // is made.
                 this.SetLastError(0);
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_AUTOLOGIN, 0);            // false
-                this.SetValue(Keywords.Enum_CtiOs.CTIOS_LASTAGENTSTATE, 9);       // eUnknown
+                this.SetValue(Keywords.Enum_CtiOs.CTIOS_LASTAGENTSTATE, (int)AgentState.eUnknown);
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_SAVEDLOGININFO, new Arguments());
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_LOGGINGIN, 0);            // false
                 this.SetValue(Keywords.Enum_CtiOs.CTIOS_EMERGENCYMODE, 0);        // false
@@ -433,19 +433,19 @@ namespace Calranex.CtiOs.Cil
                         // and "R7" give "5001;R7".
                         string argAgentInstrument;
                         string argRASDevice;
-                        string objRASDevice;
+                        string argRASDeviceID;
                         int argCallMode;
 
-                        args.GetValueString(Keywords.Enum_CtiOs.CTIOS_RASDEVICEID, out objRASDevice);
+                        args.GetValueString(Keywords.Enum_CtiOs.CTIOS_RASDEVICEID, out argRASDeviceID);
 
-                        if (objRASDevice.Trim().Length > 0)
+                        if (argRASDeviceID.Trim().Length > 0)
                         {
                             // RAS login needs CALLMODE. Without it the login fails with
                             // E_CTIOS_MISSING_ARGUMENT before anything is saved or registered.
                             if (args.IsValid(Keywords.Enum_CtiOs.CTIOS_CALLMODE))
                             {
                                 args.GetValueString(Keywords.Enum_CtiOs.CTIOS_AGENTINSTRUMENT, out argAgentInstrument);
-                                argRASDevice = string.Format("{0};{1}", argAgentInstrument, objRASDevice);
+                                argRASDevice = string.Format("{0};{1}", argAgentInstrument, argRASDeviceID);
                                 args.SetValue(Keywords.Enum_CtiOs.CTIOS_AGENTINSTRUMENT, argRASDevice);
 
                                 args.GetValueInt(Keywords.Enum_CtiOs.CTIOS_CALLMODE, out argCallMode);
@@ -586,7 +586,7 @@ namespace Calranex.CtiOs.Cil
                 string message = "Agent state has been set to Not Ready because calls routed to you were not received. Please ask your Administator for help";
 
                 args.SetValue(Keywords.Enum_CtiOs.CTIOS_SUPPORTFIELD, message);
-                args.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, 13);
+                args.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, (int)FailureCode.eForcedNotReadyForConfigError);
 
                 FireEvent(EventType.eSessionEvent, EventID.eCTIOSFailureEvent, args);
             }
@@ -609,8 +609,8 @@ namespace Calranex.CtiOs.Cil
                 string message = "System is offline. Login will be queued until system is back online.";
 
                 args.SetValue(Keywords.Enum_CtiOs.CTIOS_SUPPORTFIELD, message);
-                args.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, 10);
-                args.SetValue(Keywords.Enum_CtiOs.CTIOS_SYSTEMEVENTID, 5);
+                args.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, (int)FailureCode.eServerConnectionStatus);
+                args.SetValue(Keywords.Enum_CtiOs.CTIOS_SYSTEMEVENTID, (int)SystemEvent.eSysTextFYI);
                 FireEvent(EventType.eSessionEvent, EventID.eCTIOSFailureEvent, args);
             }
         }
@@ -630,7 +630,7 @@ namespace Calranex.CtiOs.Cil
                 LOGBYID(TraceLevel.CRIT, "NotifyOfSystemStatus, Failed to create Arguments object.");
             else
             {
-                args.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, 10);
+                args.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, (int)FailureCode.eServerConnectionStatus);
                 args.SetValue(Keywords.Enum_CtiOs.CTIOS_SYSTEMEVENTID, (int)systemEventID);
 
                 if (m_session.IsFailoverSysAllOnline())
@@ -748,9 +748,9 @@ namespace Calranex.CtiOs.Cil
             {
                 int state;
                 bool bret = args.GetValueInt(Keywords.Enum_CtiOs.CTIOS_AGENTSTATE, out state);
-                // When the state key is missing, 9 is traced, which is the same eUnknown value
-                // InitProp uses as the default.
-                LOGBYID(TraceLevel.EVT_HI, "SetAgentState( " + CtiOs_EnumStrings.AgentStateToString((AgentState)(bret ? state : 9)) + " )");
+                // When the state key is missing, eUnknown is traced, the same value InitProp uses
+                // as the default.
+                LOGBYID(TraceLevel.EVT_HI, "SetAgentState( " + CtiOs_EnumStrings.AgentStateToString((AgentState)(bret ? state : (int)AgentState.eUnknown)) + " )");
             }
 
             if (ISENABLED(TraceLevel.EVT_HI_PARM)) LOGBYID(TraceLevel.EVT_HI_PARM, "SetAgentState: " + args);
@@ -1248,7 +1248,7 @@ namespace Calranex.CtiOs.Cil
                         string evtStr = "Agent " + userID + " is already logged in. " +
                             "To use this agent ID, please log out first or ask an Administrator for help.";
 
-                        failEvent.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, 12);
+                        failEvent.SetValue(Keywords.Enum_CtiOs.CTIOS_FAILURECODE, (int)FailureCode.eAgentAlreadyLoggedIn);
                         failEvent.SetValue(Keywords.Enum_CtiOs.CTIOS_SUPPORTFIELD, evtStr);
                         FireEvent(EventType.eSessionEvent, EventID.eCTIOSFailureEvent, failEvent);
                         // don't add events to session
@@ -1581,10 +1581,9 @@ namespace Calranex.CtiOs.Cil
                     SetValue(Keywords.Enum_CtiOs.CTIOS_LOGGINGIN, true);
 
                     LOGBYID(TraceLevel.AVG, "OnSetAgentModeEvent, Initiating auto login.");
-                    Arguments args1 = new Arguments();
                     // Empty arguments are enough here. CTIOS_LOGGINGIN was just set, so Login
                     // takes the recovery branch and fills everything from the saved login info.
-                    this.Login(args1);
+                    this.Login(new Arguments());
                 }
 
                 // The bitmask is logged in hexadecimal, e.g. 31 prints as "1f".
@@ -1983,12 +1982,12 @@ namespace Calranex.CtiOs.Cil
             }
 
             // Don't always expect to get the unique ID
-            string agentID;
+            string uniqueObjectID;
             // Applied before the main loop, because the loop skips the unique-id key.
             if (args.IsValid(Keywords.Enum_CtiOs.CTIOS_UNIQUEOBJECTID))
             {
-                args.GetValueString(Keywords.Enum_CtiOs.CTIOS_UNIQUEOBJECTID, out agentID);
-                SetUniqueObjectID(agentID);
+                args.GetValueString(Keywords.Enum_CtiOs.CTIOS_UNIQUEOBJECTID, out uniqueObjectID);
+                SetUniqueObjectID(uniqueObjectID);
             }
             LOGBYID(TraceLevel.METHOD_AVG, "SetAgentProperties()");
             if (ISENABLED(TraceLevel.AVG)) LOGBYID(TraceLevel.AVG, "SetAgentProperties, " + args);

@@ -15,8 +15,7 @@ namespace Calranex.CtiOs.Cil
         public SkillGroup()
         {
             LOG(TraceLevel.METHOD_LOW, "SkillGroup()");
-            // Object type 4 matches ClassID.eSkillGroupClassId.
-            base.SetValue(Keywords.Enum_CtiOs.ePropertyObjectType, 4);
+            base.SetValue(Keywords.Enum_CtiOs.ePropertyObjectType, (int)ClassID.eSkillGroupClassId);
         }
 
         public SkillGroup(CtiOsSession rSession, Arguments rArgs)
@@ -27,15 +26,14 @@ namespace Calranex.CtiOs.Cil
                 LOG(TraceLevel.AVG, "SkillGroup, " + rArgs);
             }
             this.m_Session = rSession;
-            base.SetValue(Keywords.Enum_CtiOs.ePropertyObjectType, 4);
+            base.SetValue(Keywords.Enum_CtiOs.ePropertyObjectType, (int)ClassID.eSkillGroupClassId);
             // Defaults of -1 and empty string mark properties the server has not yet supplied;
             // SetSkillGroupProperties overwrites them with whatever rArgs carries.
             base.SetValue(Keywords.Enum_CtiOs.ePropertySkillGroupNumber, -1);
             base.SetValue(Keywords.Enum_CtiOs.ePropertySkillTargetID, "");
             base.SetValue(Keywords.Enum_CtiOs.ePropertyCallVariableVector, "");
             base.SetValue(Keywords.Enum_CtiOs.ePropertyDBID, -1);
-            int err = this.SetSkillGroupProperties(rArgs);
-            base.ReportError(err);
+            base.ReportError(this.SetSkillGroupProperties(rArgs));
         }
 
         ~SkillGroup()
@@ -62,18 +60,18 @@ namespace Calranex.CtiOs.Cil
             if (rArgs == null)
             {
                 LOGBYID(TraceLevel.WARN, "MakeRequest, Argument rArgs is null");
-                return -116;
+                return (int)CilError.E_CTIOS_MISSING_ARGUMENT;
             }
             base.TraceObjectEventArgs((EventID) iRequest, rArgs, "MakeRequest", TraceLevel.METHOD_HI, TraceLevel.HI);
             if (this.m_Session == null)
             {
                 LOGBYID(TraceLevel.WARN, "MakeRequest, Session reference is null");
-                return -104;
+                return (int)CilError.E_CTIOS_INVALID_SESSION;
             }
             if (!base.GetValueString(Keywords.Enum_CtiOs.ePropertyUniqueObjectID, out string sDesktopUid))
             {
                 LOGBYID(TraceLevel.WARN, "MakeRequest, Cannot get Unique ID");
-                return -100;
+                return (int)CilError.E_CTIOS_INVALID_PROPERTY;
             }
             // Stamps this object's ID into the caller's Arguments, so the request is routed to
             // this skill group; the caller's rArgs is modified.
@@ -95,7 +93,7 @@ namespace Calranex.CtiOs.Cil
             base.TraceObjectEventArgs(EventID.eEnableSkillGroupStatisticsRequest, rArgs, "EnableSkillGroupStatistics", TraceLevel.EVT_AVG, TraceLevel.EVT_AVG_PARM);
             // Request code sent on the wire for eEnableSkillGroupStatisticsRequest; it must stay
             // paired with the traced event ID above.
-            int err = this.MakeRequest(0x1000000D, rArgs);
+            int err = this.MakeRequest((int)EventID.eEnableSkillGroupStatisticsRequest, rArgs);
             return (CilError) base.ReportError(err);
         }
 
@@ -109,7 +107,7 @@ namespace Calranex.CtiOs.Cil
             base.TraceObjectEventArgs(EventID.eDisableSkillGroupStatisticsRequest, rArgs, "DisableSkillGroupStatistics", TraceLevel.EVT_AVG, TraceLevel.EVT_AVG_PARM);
             // Request code for eDisableSkillGroupStatisticsRequest, kept paired with the traced
             // event ID above.
-            int err = this.MakeRequest(0x1000000F, rArgs);
+            int err = this.MakeRequest((int)EventID.eDisableSkillGroupStatisticsRequest, rArgs);
             return (CilError) base.ReportError(err);
         }
 
@@ -123,7 +121,7 @@ namespace Calranex.CtiOs.Cil
             base.TraceObjectEventArgs((EventID) eventArgs.iEventID, eventArgs.rArgs, "OnEvent", TraceLevel.METHOD_AVG, TraceLevel.AVG);
             // Starts at 1 (CIL_OK); only an unrecognised event ID changes it, to -102
             // (E_CTIOS_INVALID_EVENTID).
-            int Result = 1;
+            int Result = (int)CilError.CIL_OK;
             if (eventArgs.rArgs == null)
             {
                 // A missing payload is replaced by an empty Arguments so the handlers still run
@@ -132,7 +130,7 @@ namespace Calranex.CtiOs.Cil
                 if (eventArgs.rArgs == null)
                 {
                     LOGBYID(TraceLevel.HI, "OnEvent, Failed to create Arguments object");
-                    base.ReportError(-108);
+                    base.ReportError((int)CilError.E_CTIOS_ARGUMENT_ALLOCATION_FAILED);
                     return;
                 }
             }
@@ -147,7 +145,7 @@ namespace Calranex.CtiOs.Cil
                     break;
 
                 default:
-                    Result = -102;
+                    Result = (int)CilError.E_CTIOS_INVALID_EVENTID;
                     break;
             }
             base.ReportError(Result);
@@ -164,7 +162,7 @@ namespace Calranex.CtiOs.Cil
             int err = this.SetSkillGroupProperties(rArgs);
             // The event is fired to listeners only after every property was stored, so listeners
             // never see a half-applied update.
-            if (err == 1)
+            if (err == (int)CilError.CIL_OK)
             {
                 if (this.m_Session != null)
                 {
@@ -172,7 +170,7 @@ namespace Calranex.CtiOs.Cil
                 }
                 else
                 {
-                    err = -104;
+                    err = (int)CilError.E_CTIOS_INVALID_SESSION;
                 }
             }
             base.ReportError(err);
@@ -187,7 +185,7 @@ namespace Calranex.CtiOs.Cil
             }
             base.TraceObjectEventArgs(EventID.eSkillInfoEvent, rArgs, "OnSkillInfoEvent", TraceLevel.EVT_LOW, TraceLevel.EVT_LOW_PARM);
             int err = this.SetSkillGroupProperties(rArgs);
-            if (err == 1)
+            if (err == (int)CilError.CIL_OK)
             {
                 if (this.m_Session != null)
                 {
@@ -195,7 +193,7 @@ namespace Calranex.CtiOs.Cil
                 }
                 else
                 {
-                    err = -104;
+                    err = (int)CilError.E_CTIOS_INVALID_SESSION;
                 }
             }
             base.ReportError(err);
@@ -207,7 +205,7 @@ namespace Calranex.CtiOs.Cil
             if (rArgs == null)
             {
                 LOGBYID(TraceLevel.WARN, "SetSkillGroupProperties, Argument rArgs is null");
-                return -116;
+                return (int)CilError.E_CTIOS_MISSING_ARGUMENT;
             }
             // The unique ID is adopted from the first Arguments that carry one and is never
             // overwritten afterwards.
@@ -235,10 +233,10 @@ namespace Calranex.CtiOs.Cil
                 // by neither stops the loop with -100, leaving earlier keys already applied.
                 if (!base.InitProperty(sKey, rArg) && !base.SetValue(sKey, rArg))
                 {
-                    return -100;
+                    return (int)CilError.E_CTIOS_INVALID_PROPERTY;
                 }
             }
-            return 1;
+            return (int)CilError.CIL_OK;
         }
     }
 }

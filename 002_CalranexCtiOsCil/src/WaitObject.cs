@@ -76,7 +76,7 @@ namespace Calranex.CtiOs.Cil
                     {
                         return true;
                     }
-                    this.m_argsEventMask.SetValue(iEventID.ToString(), (int) iEventID);
+                    this.m_argsEventMask.SetValue(iEventID.ToString(), iEventID);
                 }
             }
             return true;
@@ -147,9 +147,9 @@ namespace Calranex.CtiOs.Cil
                     Monitor.PulseAll(this.m_csWaitObject);
                 }
                 LOG(TraceLevel.LOW, "SignalEvent, Signaled on Event: " + ((EventID) iEventID));
-                return 0;
+                return EVENT_SIGNALED;
             }
-            return -1;
+            return EVENT_NOT_IN_MASK;
         }
 
         public virtual EventID GetTriggerEvent()
@@ -186,7 +186,7 @@ namespace Calranex.CtiOs.Cil
                         if (this.m_iTriggerEvent == 0)
                         {
                             LOGBYID(TraceLevel.LOW, "WaitOnMultipleEvents, Timed out.");
-                            return -2;
+                            return EVENT_WAIT_TIMEDOUT;
                         }
                     }
                     LOGBYID(TraceLevel.LOW, "WaitOnMultipleEvents, Waking on Event[" + ((EventID) this.m_iTriggerEvent) + "]");
@@ -194,10 +194,10 @@ namespace Calranex.CtiOs.Cil
                 catch (Exception e)
                 {
                     LOGBYID(TraceLevel.CRIT, "WaitOnMultipleEvents, Caught exception: " + Utility_Methods.GetExceptionDetails(e));
-                    return -3;
+                    return EVENT_WAIT_FAILED;
                 }
             }
-            return 0;
+            return EVENT_SIGNALED;
         }
 
         public virtual string DumpEventMask()
